@@ -1,0 +1,65 @@
+// Stand-in for the Windows Runtime's Windows.Graphics namespaces. A Direct3D surface here has a size
+// and keeps the list of draw calls made on it, which is how a host reads what a frame received.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Windows.Graphics.DirectX
+{
+    public enum DirectXPixelFormat
+    {
+        B8G8R8A8UIntNormalized = 87,
+    }
+}
+
+namespace Windows.Graphics.DirectX.Direct3D11
+{
+    public interface IDirect3DDevice : IDisposable
+    {
+    }
+
+    public interface IDirect3DSurface : IDisposable
+    {
+        // Stand-in members: the surface's size and the draw calls made on it, in order.
+        int Width { get; }
+        int Height { get; }
+        IList<DrawCall> DrawCalls { get; }
+    }
+
+    /// <summary>
+    /// One call made on a surface: its name and its arguments.
+    /// </summary>
+    public sealed class DrawCall
+    {
+        public DrawCall(string name, object[] args)
+        {
+            Name = name;
+            Args = args;
+        }
+
+        public string Name { get; }
+        public object[] Args { get; }
+
+        public override string ToString()
+        {
+            return Name + "(" + string.Join(", ", Args.Select(arg => arg == null ? "null" : arg is string ? "\"" + arg + "\"" : arg.ToString())) + ")";
+        }
+    }
+
+    internal sealed class Direct3DSurface : IDirect3DSurface
+    {
+        internal Direct3DSurface(int width, int height)
+        {
+            Width = width;
+            Height = height;
+        }
+
+        public int Width { get; }
+        public int Height { get; }
+        public IList<DrawCall> DrawCalls { get; } = new List<DrawCall>();
+
+        public void Dispose()
+        {
+        }
+    }
+}
