@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using Windows.Graphics.DirectX.Direct3D11;
+using Windows.Graphics.Imaging;
 using Windows.UI;
 
 namespace Microsoft.Graphics.Canvas
@@ -45,6 +46,11 @@ namespace Microsoft.Graphics.Canvas
         public static CanvasBitmap CreateFromColors(ICanvasResourceCreator resourceCreator, Color[] colors, int widthInPixels, int heightInPixels)
         {
             return new CanvasBitmap(new Direct3DSurface(widthInPixels, heightInPixels));
+        }
+
+        public static CanvasBitmap CreateFromSoftwareBitmap(ICanvasResourceCreator resourceCreator, SoftwareBitmap sourceBitmap)
+        {
+            return new CanvasBitmap(new Direct3DSurface(sourceBitmap.PixelWidth, sourceBitmap.PixelHeight));
         }
 
         public void Dispose()

@@ -63,3 +63,23 @@ namespace Windows.Graphics.DirectX.Direct3D11
         }
     }
 }
+
+namespace Windows.Graphics.Imaging
+{
+    public enum BitmapPixelFormat
+    {
+        Bgra8 = 87,
+    }
+
+    public sealed class SoftwareBitmap
+    {
+        public SoftwareBitmap(BitmapPixelFormat format, int width, int height)
+        {
+            PixelWidth = width;
+            PixelHeight = height;
+        }
+
+        public int PixelWidth { get; }
+        public int PixelHeight { get; }
+    }
+}
