@@ -13,3 +13,17 @@ namespace Windows.System
     {
     }
 }
+
+namespace Windows.Media.Capture
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Lumia.Imaging.Adjustments
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -61,6 +61,11 @@ namespace Windows.Graphics.DirectX.Direct3D11
         public void Dispose()
         {
         }
+
+        public override string ToString()
+        {
+            return "Direct3DSurface(" + Width + "x" + Height + ")";
+        }
     }
 }
 

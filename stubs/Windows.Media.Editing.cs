@@ -7,6 +7,7 @@ using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.Media.Effects;
 using Windows.Storage;
+using Windows.UI;
 
 namespace Windows.Media.Editing
 {
@@ -22,6 +23,11 @@ namespace Windows.Media.Editing
         public static IAsyncOperation<MediaClip> CreateFromFileAsync(IStorageFile file)
         {
             return Task.FromResult(new MediaClip()).AsAsyncOperation();
+        }
+
+        public static MediaClip CreateFromColor(Color color, TimeSpan originalDuration)
+        {
+            return new MediaClip();
         }
 
         public MediaClip Clone()

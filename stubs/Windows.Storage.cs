@@ -60,3 +60,13 @@ namespace Windows.Storage.Streams
         internal byte[] Bytes { get; }
     }
 }
+
+namespace Windows.Storage.FileProperties
+{
+    public enum PhotoOrientation
+    {
+        Normal = 1,
+        Rotate270 = 6,
+        Rotate90 = 8,
+    }
+}

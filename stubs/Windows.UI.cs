@@ -1,4 +1,4 @@
-// Stand-in for the Windows Runtime's Windows.UI colour types.
+// Stand-in for the Windows Runtime's Windows.UI colour types and Windows.UI.Text's font weight and style.
 using System;
 
 namespace Windows.UI
@@ -51,5 +51,29 @@ namespace Windows.UI
         public static Color Black => Color.FromArgb(255, 0, 0, 0);
         public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
         public static Color White => Color.FromArgb(255, 255, 255, 255);
+    }
+}
+
+namespace Windows.UI.Text
+{
+    public struct FontWeight
+    {
+        public ushort Weight;
+
+        public override string ToString()
+        {
+            return Weight.ToString();
+        }
+    }
+
+    public static class FontWeights
+    {
+        public static FontWeight Bold => new FontWeight { Weight = 700 };
+        public static FontWeight Normal => new FontWeight { Weight = 400 };
+    }
+
+    public enum FontStyle
+    {
+        Normal,
     }
 }

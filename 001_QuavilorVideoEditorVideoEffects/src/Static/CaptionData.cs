@@ -8,7 +8,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
     /// <summary>
     /// Settings for one caption, mirroring the options that CaptionRenderer.DrawCanvas draws.
     /// </summary>
-    internal class CaptionData {
+    internal partial class CaptionData {
         public string captionText;
 
         public bool HasStroke { get; set; }

@@ -232,7 +232,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                                         96);
                                     using (var drawingSessionNative = renderTargetNative.CreateDrawingSession())
                                     {
-                                        CaptionDrawer.DrawCanvas(
+                                        CaptionRenderer.DrawCanvas(
                                             drawingSessionNative,
                                             effectCaptionTextBO.captionText,
                                             effectCaptionTextBO.canvasTextFormat,
