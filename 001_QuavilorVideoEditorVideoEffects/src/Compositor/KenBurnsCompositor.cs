@@ -108,7 +108,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                                     }
                                     else
                                     {
-                                        overlayRotation -= 90;
+                                        overlayRotation = (overlayRotation + 270) % 360;
                                         frameRotation = 270;
                                     }
                                     rotateClipAngle = true;
