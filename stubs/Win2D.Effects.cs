@@ -106,17 +106,12 @@ namespace Microsoft.Graphics.Canvas.Effects
         public IGraphicsEffectSource Source { get; set; }
     }
 
-    /// <summary>
-    /// Holds the compiled shader it is given; here the shaders are blank placeholders.
-    /// </summary>
     public sealed class PixelShaderEffect : CanvasEffect
     {
         public PixelShaderEffect(byte[] shaderCode)
         {
-            ShaderCode = shaderCode;
         }
 
-        public byte[] ShaderCode { get; }
         public IGraphicsEffectSource Source1 { get; set; }
     }
 

@@ -143,9 +143,11 @@ namespace Windows.Foundation
         }
 
         /// <summary>
-        /// [DynamicInterfaceCastableImplementation] interface : requested { void requested.GetBuffer(out byte* buffer, out uint capacity) { *buffer = reference.Pointer; *capacity = reference.Capacity; } },
-        /// in an assembly that ignores the access checks of the requested interface's assembly and of
-        /// this one.
+        /// Emits, in an assembly that ignores the access checks of the requested interface's
+        /// assembly and of this one:
+        /// [DynamicInterfaceCastableImplementation] interface : requested
+        /// { void requested.GetBuffer(out byte* buffer, out uint capacity)
+        ///   { buffer = reference.Pointer; capacity = reference.Capacity; } }
         /// </summary>
         private static Type EmitImplementation(Type requested)
         {
@@ -198,9 +200,6 @@ namespace System.Runtime.CompilerServices
     {
         public IgnoresAccessChecksToAttribute(string assemblyName)
         {
-            AssemblyName = assemblyName;
         }
-
-        public string AssemblyName { get; }
     }
 }
