@@ -145,7 +145,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
 
         public void SetProperties(Windows.Foundation.Collections.IPropertySet configuration)
         {
-
+            this.properties = configuration;
         }
         private Lumia.Imaging.Compositing.ChromaKeyEffect chromaKeyEffect = new Lumia.Imaging.Compositing.ChromaKeyEffect();
     }
