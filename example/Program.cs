@@ -2,17 +2,27 @@
 // frames at 0, 1 and 2 seconds through it and prints what reached each output frame.
 using System;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using CyleVel;
 using Microsoft.Graphics.Canvas;
 using Windows.Foundation.Collections;
 using Windows.Graphics.DirectX;
 using Windows.Media;
 using Windows.Media.Effects;
 using Windows.Media.MediaProperties;
+using Windows.Storage;
 
 class Program
 {
     static void Main(string[] args)
     {
+        if (File.Exists(args[0]))
+        {
+            PlayVideo(args[0]);
+            return;
+        }
+
         Type type = Type.GetType(args[0] + ", EffectsLibrary");
         PropertySet properties = new PropertySet();
         for (int i = 1; i < args.Length; i++)
@@ -35,6 +45,17 @@ class Program
             }
         }
         effect.Close(MediaEffectClosedReason.Done);
+    }
+
+    // Puts the file in the 360° player, as an app does, and prints what the player made of it.
+    static void PlayVideo(string path)
+    {
+        CustomMediaElement2 player = new CustomMediaElement2 { IsSphericalViewEnabled = true };
+        player.SourceToPlay = StorageFile.GetFileFromPathAsync(path).GetAwaiter().GetResult();
+        Console.WriteLine("source loaded: " + player.IsSourceLoaded + ", " + player.MediaElement.CurrentState);
+        Console.WriteLine(player.IsInSphericalViewMode ? "spherical: plays in the 360° view" : "flat: plays without the 360° view");
+        var effects = player.currentMediaComposition.Clips[0].VideoEffectDefinitions;
+        Console.WriteLine("effect on the clip: " + (effects.Count == 0 ? "none" : string.Join(", ", effects.Select(effect => effect.ActivatableClassId))));
     }
 
     static VideoFrame NewFrame(int second)

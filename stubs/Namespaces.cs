@@ -13,3 +13,66 @@ namespace Windows.System
     {
     }
 }
+
+namespace Windows.Media.Playback
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.Media.SpeechSynthesis
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.Media.Transcoding
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.Storage.Pickers
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.UI.Popups
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.UI.Text
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.UI.Xaml.Data
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.UI.Xaml.Media.Imaging
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace Windows.UI.Xaml.Navigation
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

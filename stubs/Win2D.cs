@@ -15,9 +15,16 @@ namespace Microsoft.Graphics.Canvas
 
     public sealed class CanvasDevice : ICanvasResourceCreator, IDirect3DDevice
     {
+        private static readonly CanvasDevice sharedDevice = new CanvasDevice();
+
         public static CanvasDevice CreateFromDirect3D11Device(IDirect3DDevice direct3DDevice)
         {
             return new CanvasDevice();
+        }
+
+        public static CanvasDevice GetSharedDevice()
+        {
+            return sharedDevice;
         }
 
         public void Dispose()
@@ -28,11 +35,19 @@ namespace Microsoft.Graphics.Canvas
     public class CanvasBitmap : IDirect3DSurface
     {
         private readonly IDirect3DSurface surface;
+        private readonly Color[] colors;
 
         internal CanvasBitmap(IDirect3DSurface surface)
         {
             this.surface = surface;
         }
+
+        private CanvasBitmap(IDirect3DSurface surface, Color[] colors) : this(surface)
+        {
+            this.colors = colors;
+        }
+
+        public BitmapSize SizeInPixels => new BitmapSize { Width = (uint)surface.Width, Height = (uint)surface.Height };
 
         int IDirect3DSurface.Width => surface.Width;
         int IDirect3DSurface.Height => surface.Height;
@@ -45,12 +60,20 @@ namespace Microsoft.Graphics.Canvas
 
         public static CanvasBitmap CreateFromColors(ICanvasResourceCreator resourceCreator, Color[] colors, int widthInPixels, int heightInPixels)
         {
-            return new CanvasBitmap(new Direct3DSurface(widthInPixels, heightInPixels));
+            return new CanvasBitmap(new Direct3DSurface(widthInPixels, heightInPixels), colors);
         }
 
         public static CanvasBitmap CreateFromSoftwareBitmap(ICanvasResourceCreator resourceCreator, SoftwareBitmap sourceBitmap)
         {
             return new CanvasBitmap(new Direct3DSurface(sourceBitmap.PixelWidth, sourceBitmap.PixelHeight));
+        }
+
+        /// <summary>
+        /// The colours it was made from; no pixel is computed, so a bitmap over a frame gives default colours.
+        /// </summary>
+        public Color[] GetPixelColors()
+        {
+            return colors ?? new Color[surface.Width * surface.Height];
         }
 
         public void Dispose()
@@ -92,6 +115,11 @@ namespace Microsoft.Graphics.Canvas
         internal void Record(string name, params object[] args)
         {
             target.DrawCalls.Add(new DrawCall(name, args));
+        }
+
+        public void Clear(Color color)
+        {
+            Record("Clear", color);
         }
 
         public void Dispose()

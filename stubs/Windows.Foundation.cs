@@ -1,5 +1,6 @@
 // Stand-in for the Windows Runtime's Windows.Foundation namespaces, which exist only on Windows.
 // Plain: values are stored and handed back; an asynchronous operation wraps a task.
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
@@ -61,6 +62,8 @@ namespace Windows.Foundation
         }
     }
 
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
     public interface IAsyncAction
     {
     }
@@ -98,5 +101,16 @@ namespace Windows.Foundation.Collections
 
     public sealed class PropertySet : Dictionary<string, object>, IPropertySet
     {
+    }
+}
+
+namespace Windows.Foundation.Metadata
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class OverloadAttribute : Attribute
+    {
+        public OverloadAttribute(string method)
+        {
+        }
     }
 }

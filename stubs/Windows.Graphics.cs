@@ -82,4 +82,20 @@ namespace Windows.Graphics.Imaging
         public int PixelWidth { get; }
         public int PixelHeight { get; }
     }
+
+    public struct BitmapSize
+    {
+        public uint Width;
+        public uint Height;
+    }
+
+    /// <summary>
+    /// An encoded image; nothing is encoded here, so it holds no bytes.
+    /// </summary>
+    public sealed class ImageStream
+    {
+        internal ImageStream()
+        {
+        }
+    }
 }

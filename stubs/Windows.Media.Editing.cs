@@ -1,11 +1,16 @@
-// Stand-in for the Windows Runtime's media editing types (Windows.Media.Editing): clips and overlays
-// hold what they are given; nothing is decoded.
+// Stand-in for the Windows Runtime's media editing types (Windows.Media.Editing, with the encoding
+// profile a composition gives): clips, compositions and overlays hold what they are given; nothing is
+// decoded.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
+using Windows.Graphics.Imaging;
+using Windows.Media.Core;
 using Windows.Media.Effects;
+using Windows.Media.MediaProperties;
 using Windows.Storage;
 
 namespace Windows.Media.Editing
@@ -46,6 +51,42 @@ namespace Windows.Media.Editing
         public Rect Position { get; set; }
         public TimeSpan Delay { get; set; }
     }
+
+    public enum VideoFramePrecision
+    {
+        NearestFrame,
+        NearestKeyFrame,
+    }
+
+    /// <summary>
+    /// Holds its clips. Nothing is decoded, so it has no length and no video size, and a thumbnail or a
+    /// media stream source made from it holds no pictures.
+    /// </summary>
+    public sealed class MediaComposition
+    {
+        public IList<MediaClip> Clips { get; private set; } = new List<MediaClip>();
+        public TimeSpan Duration => TimeSpan.Zero;
+
+        public MediaComposition Clone()
+        {
+            return new MediaComposition { Clips = Clips.Select(clip => clip.Clone()).ToList() };
+        }
+
+        public MediaEncodingProfile CreateDefaultEncodingProfile()
+        {
+            return new MediaEncodingProfile { Video = new VideoEncodingProperties() };
+        }
+
+        public IAsyncOperation<ImageStream> GetThumbnailAsync(TimeSpan timeFromStart, int scaledWidth, int scaledHeight, VideoFramePrecision framePrecision)
+        {
+            return Task.FromResult(new ImageStream()).AsAsyncOperation();
+        }
+
+        public MediaStreamSource GenerateMediaStreamSource()
+        {
+            return new MediaStreamSource();
+        }
+    }
 }
 
 namespace Windows.Media.Effects
@@ -60,5 +101,13 @@ namespace Windows.Media.Effects
 
         public string ActivatableClassId { get; }
         public IPropertySet Properties { get; }
+    }
+}
+
+namespace Windows.Media.MediaProperties
+{
+    public sealed class MediaEncodingProfile
+    {
+        public VideoEncodingProperties Video { get; set; }
     }
 }

@@ -8,10 +8,21 @@ using Windows.Storage.Streams;
 
 namespace Windows.Storage
 {
-    public interface IStorageFile
+    public enum FileAccessMode
+    {
+        Read,
+        ReadWrite,
+    }
+
+    public interface IStorageItem
+    {
+    }
+
+    public interface IStorageFile : IStorageItem
     {
         string FileType { get; }
         string Path { get; }
+        IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode);
     }
 
     public sealed class StorageFile : IStorageFile
@@ -32,6 +43,11 @@ namespace Windows.Storage
         public static IAsyncOperation<StorageFile> GetFileFromApplicationUriAsync(Uri uri)
         {
             return GetFileFromPathAsync(global::System.IO.Path.Combine(AppContext.BaseDirectory, Uri.UnescapeDataString(uri.AbsolutePath).TrimStart('/')));
+        }
+
+        public IAsyncOperation<IRandomAccessStream> OpenAsync(FileAccessMode accessMode)
+        {
+            return Task.FromResult<IRandomAccessStream>(new RandomAccessStream(File.OpenRead(Path))).AsAsyncOperation();
         }
     }
 
@@ -58,5 +74,22 @@ namespace Windows.Storage.Streams
         }
 
         internal byte[] Bytes { get; }
+    }
+
+    public interface IRandomAccessStream
+    {
+    }
+
+    /// <summary>
+    /// A stream over the real file that a StorageFile opened.
+    /// </summary>
+    internal sealed class RandomAccessStream : IRandomAccessStream
+    {
+        internal RandomAccessStream(Stream stream)
+        {
+            Stream = stream;
+        }
+
+        internal Stream Stream { get; }
     }
 }

@@ -105,7 +105,7 @@ namespace CyleVel
         private double initialCameraY;
         internal IStorageFile currentStorageFile;
         internal MediaComposition currentMediaComposition;
-        private SphericalMetadata2 metadata;
+        private SphericalMetadata metadata;
         private bool hasSetupSpherical;
         private SemaphoreSlim setSourceSemaphore;
         private IPropertySet _effectConfiguration;
@@ -113,8 +113,8 @@ namespace CyleVel
         public CustomMediaElement2()
         {
             cameraAngleX = DEFAULT_CAMERA_X;
-            _eventTokenTable = new EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs2>>();
-            _eventTokenDictionary = new Dictionary<EventRegistrationToken, EventHandler<ScreenshotEventArgs2>>();
+            _eventTokenTable = new EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs>>();
+            _eventTokenDictionary = new Dictionary<EventRegistrationToken, EventHandler<ScreenshotEventArgs>>();
             this.InitializeComponent();
             mainGrid.DataContext = this;
             SystemControls = SystemMediaTransportControls.GetForCurrentView();
@@ -137,7 +137,7 @@ namespace CyleVel
             }
         }
 
-        private void SnapshotCommandExec(object sender, ScreenshotEventArgs2 e)
+        private void SnapshotCommandExec(object sender, ScreenshotEventArgs e)
         {
             if (VideoSnapshot != null)
             {
@@ -145,7 +145,7 @@ namespace CyleVel
             }
         }
 
-        private void StopButtonCommandExec(object sender, SphericalViewModeChangedEventArgs e)
+        private void StopButtonCommandExec(object sender, BooleanEventArgs e)
         {
             if (StopVideo != null)
             {
@@ -573,7 +573,7 @@ namespace CyleVel
                             initialCameraX = DEFAULT_CAMERA_X;
                             initialCameraY = 0;
 
-                            metadata = await SphericalMetadataReader.GetSphericalMetadataAsync(currentStorageFile);
+                            metadata = await SphericalMetadataUtil.GetSphericalMetadataAsync(currentStorageFile);
                             if (metadata != null && metadata.IsSpherical)
                             {
                                 customTC.SetSpherical();
@@ -691,11 +691,11 @@ namespace CyleVel
             CustomMediaElement2 cme = (CustomMediaElement2)d;
             if (cme.IsInMultiSphericalViewModeChanged != null)
             {
-                cme.IsInMultiSphericalViewModeChanged(cme, new SphericalViewModeChangedEventArgs((bool)e.NewValue));
+                cme.IsInMultiSphericalViewModeChanged(cme, new BooleanEventArgs((bool)e.NewValue));
             }
             cme.customTC.InvalidateMeasure();
         }
-        public event EventHandler<SphericalViewModeChangedEventArgs> IsInMultiSphericalViewModeChanged;
+        public event EventHandler<BooleanEventArgs> IsInMultiSphericalViewModeChanged;
         public IAsyncAction StartMultiSphericalViewAsync()
         {
             if (IsInSphericalViewMode)
@@ -744,7 +744,7 @@ namespace CyleVel
                 playerControl.IsInMultiSphericalViewMode = false;
             if (playerControl.IsInSphericalViewModeChanged != null)
             {
-                playerControl.IsInSphericalViewModeChanged(playerControl, new SphericalViewModeChangedEventArgs((bool)e.NewValue));
+                playerControl.IsInSphericalViewModeChanged(playerControl, new BooleanEventArgs((bool)e.NewValue));
             }
         }
         internal CanvasBitmap GetLastBitmapFromPlayingVideo()
@@ -765,7 +765,7 @@ namespace CyleVel
             return Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
             {
                 isCleaningMETexture = true;
-                _effectConfiguration["ReturningFromPause"] = DrawingStates.PreDraw;
+                _effectConfiguration["ReturningFromPause"] = PlaybackState.PausedStageOne;
                 customME.Position = customME.Position;
             });
         }
@@ -793,7 +793,7 @@ namespace CyleVel
                             customME.CurrentState == MediaElementState.Stopped)
                     {
                         customTC.Camera360Pause.SetBitmap(GetLastBitmapFromPlayingVideo());
-                        _effectConfiguration["ReturningFromPause"] = DrawingStates.PreDraw;
+                        _effectConfiguration["ReturningFromPause"] = PlaybackState.PausedStageOne;
                     }
                 }
             }
@@ -804,7 +804,7 @@ namespace CyleVel
             _effectConfiguration["SpinY"] = (float)initialCameraY;
             customME.Stop();
         }
-        public event EventHandler<SphericalViewModeChangedEventArgs> IsInSphericalViewModeChanged;
+        public event EventHandler<BooleanEventArgs> IsInSphericalViewModeChanged;
         public IAsyncAction StartSphericalViewAsync()
         {
             IsInSphericalViewMode = true;
@@ -848,11 +848,11 @@ namespace CyleVel
                 CameraAngleY = 0;
                 if (!IsInMultiSphericalViewMode)
                 {
-                    clip.VideoEffectDefinitions.Add(new VideoEffectDefinition(typeof(Effect360).FullName, _effectConfiguration));
+                    clip.VideoEffectDefinitions.Add(new VideoEffectDefinition(typeof(SingleView360Effect).FullName, _effectConfiguration));
                 }
                 else
                 {
-                    clip.VideoEffectDefinitions.Add(new VideoEffectDefinition(typeof(EffectMulti360).FullName, _effectConfiguration));
+                    clip.VideoEffectDefinitions.Add(new VideoEffectDefinition(typeof(MultiView360Effect).FullName, _effectConfiguration));
                 }
                 currentMediaComposition.Clips.Clear();
                 currentMediaComposition.Clips.Add(clip);
@@ -894,6 +894,22 @@ namespace CyleVel
         public bool IsSystemMediaTransportControlsEnabled
         {
             get { return this.isSystemMediaTransportControlsEnabled; }
+            set
+            {
+                this.isSystemMediaTransportControlsEnabled = value;
+                SystemControls.IsEnabled = value;
+                SystemControls.IsPlayEnabled = value;
+                SystemControls.IsPauseEnabled = value;
+                SystemControls.IsStopEnabled = value;
+                if (value)
+                {
+                    SystemControls.ButtonPressed += SystemMediaControls_OnButtonPressed;
+                }
+                else
+                {
+                    SystemControls.ButtonPressed -= SystemMediaControls_OnButtonPressed;
+                }
+            }
         }
 
         private async void SystemMediaControls_OnButtonPressed(SystemMediaTransportControls sender, SystemMediaTransportControlsButtonPressedEventArgs args)
@@ -993,30 +1009,29 @@ namespace CyleVel
         #endregion
 
         #region Event Handling
-        private EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs2>> _eventTokenTable;
-        private Dictionary<EventRegistrationToken, EventHandler<ScreenshotEventArgs2>> _eventTokenDictionary;
-        public event EventHandler<ScreenshotEventArgs2> ScreenshotButtonTapped
+        private EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs>> _eventTokenTable;
+        private Dictionary<EventRegistrationToken, EventHandler<ScreenshotEventArgs>> _eventTokenDictionary;
+        public event EventHandler<ScreenshotEventArgs> ScreenshotButtonTapped
         {
             add
             {
                 if (_eventTokenDictionary.ContainsValue(value))
                 {
-                    return _eventTokenDictionary.First(p => p.Value == value).Key;
+                    return;
                 }
                 else
                 {
                     customTC.ScreenshotButtonTapped += value;
                     var token = _eventTokenTable.AddEventHandler(value);
                     _eventTokenDictionary.Add(token, value);
-                    return token;
                 }
             }
             remove
             {
-                if (_eventTokenDictionary.ContainsKey(value))
+                if (_eventTokenDictionary.ContainsValue(value))
                 {
-                    customTC.ScreenshotButtonTapped -= this._eventTokenDictionary[value];
-                    _eventTokenDictionary.Remove(value);
+                    customTC.ScreenshotButtonTapped -= value;
+                    _eventTokenDictionary.Remove(_eventTokenDictionary.First(p => p.Value == value).Key);
                 }
             }
         }

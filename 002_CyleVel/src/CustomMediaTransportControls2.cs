@@ -565,19 +565,19 @@ namespace CyleVel
             return base.MeasureOverride(availableSize);
         }
         // Delegate for the screenshot button tapped event
-        private EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs2>> screenshotButtonTappedTokens;
+        private EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs>> screenshotButtonTappedTokens;
 
-        public event EventHandler<ScreenshotEventArgs2> ScreenshotButtonTapped
+        public event EventHandler<ScreenshotEventArgs> ScreenshotButtonTapped
         {
             add
             {
                 // Token-table based event so the add and remove pattern works across the Windows
                 // Runtime boundary.
-                return EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs2>>.GetOrCreateEventRegistrationTokenTable(ref this.screenshotButtonTappedTokens).AddEventHandler(value);
+                EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.screenshotButtonTappedTokens).AddEventHandler(value);
             }
             remove
             {
-                EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs2>>.GetOrCreateEventRegistrationTokenTable(ref this.screenshotButtonTappedTokens).RemoveEventHandler(value);
+                EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.screenshotButtonTappedTokens).RemoveEventHandler(value);
             }
         }
 
@@ -591,13 +591,13 @@ namespace CyleVel
             e.Handled = true;
 
             // Reads the current subscribers. With none, no screenshot is taken.
-            EventHandler<ScreenshotEventArgs2> handler = EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs2>>.GetOrCreateEventRegistrationTokenTable(ref this.screenshotButtonTappedTokens).InvocationList;
+            EventHandler<ScreenshotEventArgs> handler = EventRegistrationTokenTable<EventHandler<ScreenshotEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.screenshotButtonTappedTokens).InvocationList;
 
             // Validate there is an event handler
             if (handler != null)
             {
                 // Invoke event handler for the screenshot, sending the screenshot stream
-                handler(this, new ScreenshotEventArgs2(await CustomMediaElement.GetScreenshotAsync()));
+                handler(this, new ScreenshotEventArgs(await CustomMediaElement.GetScreenshotAsync()));
             }
         }
 
@@ -793,7 +793,7 @@ namespace CyleVel
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private async void OnIsInSphericalViewModeChanged(object sender, SphericalViewModeChangedEventArgs e)
+        private async void OnIsInSphericalViewModeChanged(object sender, BooleanEventArgs e)
         {
             await UpdateSphericalStatesAsync(); // Update spherical modes
         }
@@ -872,7 +872,7 @@ namespace CyleVel
             add
             {
                 // Same token-table pattern as ScreenshotButtonTapped.
-                return EventRegistrationTokenTable<EventHandler<CameraUpdateEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.cameraUpdatedTokens).AddEventHandler(value);
+                EventRegistrationTokenTable<EventHandler<CameraUpdateEventArgs>>.GetOrCreateEventRegistrationTokenTable(ref this.cameraUpdatedTokens).AddEventHandler(value);
             }
             remove
             {
@@ -899,7 +899,7 @@ namespace CyleVel
             else
             {
                 // Return the child
-                return (T)child;
+                return (T)(object)child;
             }
         }
     }

@@ -199,7 +199,7 @@ namespace CyleVel.Controls
             {
                 return default(T);
             }
-            return (T)child;
+            return (T)(object)child;
         }
 
         public void SetBitmap(SoftwareBitmap softwareBitmap)

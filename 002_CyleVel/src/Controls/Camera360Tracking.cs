@@ -54,7 +54,7 @@ namespace CyleVel.Controls
 
         public event EventHandler<CameraEventArgs> CameraUpdated;
 
-        public event EventHandler<AutoplayEvent> AutoplayUpdated;
+        public event EventHandler<AutoplayUpdateEventArgs> AutoplayUpdated;
 
         public Camera360Tracking() { }
 

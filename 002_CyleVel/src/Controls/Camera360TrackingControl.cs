@@ -43,7 +43,7 @@ namespace CyleVel.Controls
             {
                 angle.X = value;
                 // Raised with DEFAULT, and the value sent is the absolute angle, not a change.
-                OnCameraUpdated(angle, NavigationDirection.DEFAULT);
+                OnCameraUpdated(angle, CameraOperation.DEFAULT);
             }
         }
         public double CameraAngleY
@@ -56,7 +56,7 @@ namespace CyleVel.Controls
             {
                 // The vertical angle is clamped to ±90 degrees, straight up or straight down.
                 angle.Y = Math.Min(90, Math.Max(-90, value));
-                OnCameraUpdated(angle, NavigationDirection.DEFAULT);
+                OnCameraUpdated(angle, CameraOperation.DEFAULT);
             }
         }
 
@@ -105,7 +105,7 @@ namespace CyleVel.Controls
             // is left as is; otherwise the absolute angle changes and is clamped.
             if (CanAutoplay)
             {
-                OnCameraUpdated(new Point(0, -ANGLE_CHANGE), NavigationDirection.DOWN);
+                OnCameraUpdated(new Point(0, -ANGLE_CHANGE), CameraOperation.DOWN);
             }
             else
             {
@@ -119,7 +119,7 @@ namespace CyleVel.Controls
 
             if(CanAutoplay)
             {
-                OnCameraUpdated(new Point(0, ANGLE_CHANGE), NavigationDirection.UP);
+                OnCameraUpdated(new Point(0, ANGLE_CHANGE), CameraOperation.UP);
             }
             else
             {
@@ -134,7 +134,7 @@ namespace CyleVel.Controls
             if (CanAutoplay)
             {
                 // Right lowers X and left raises it, so X grows in the opposite direction.
-                OnCameraUpdated(new Point(-ANGLE_CHANGE, 0), NavigationDirection.RIGHT);
+                OnCameraUpdated(new Point(-ANGLE_CHANGE, 0), CameraOperation.RIGHT);
             }
             else
             {
@@ -148,7 +148,7 @@ namespace CyleVel.Controls
 
             if (CanAutoplay)
             {
-                OnCameraUpdated(new Point(ANGLE_CHANGE, 0), NavigationDirection.LEFT);
+                OnCameraUpdated(new Point(ANGLE_CHANGE, 0), CameraOperation.LEFT);
             }
             else
             {
@@ -189,14 +189,14 @@ namespace CyleVel.Controls
                     angle.X = ratioX * (currentPoint.Position.X - previousPressedPoint.X);
                     angle.Y = ratioY * (currentPoint.Position.Y - previousPressedPoint.Y);
 
-                    OnCameraUpdated(angle, NavigationDirection.POINTER);
+                    OnCameraUpdated(angle, CameraOperation.POINTER);
                 }
                 else
                 {
                     angle.X += ratioX * (currentPoint.Position.X - previousPressedPoint.X);
                     angle.Y = Math.Min(90, Math.Max(-90, angle.Y + ratioY * (currentPoint.Position.Y - previousPressedPoint.Y)));
 
-                    OnCameraUpdated(angle, NavigationDirection.DEFAULT);
+                    OnCameraUpdated(angle, CameraOperation.DEFAULT);
                 }
 
                 // Deltas are measured from the last move, not from where the press began.
@@ -233,7 +233,7 @@ namespace CyleVel.Controls
 
         public event System.EventHandler<CameraUpdateEventArgs> CameraUpdated;
 
-        private void OnCameraUpdated(Point angle, NavigationDirection operation)
+        private void OnCameraUpdated(Point angle, CameraOperation operation)
         {
             CameraUpdated?.Invoke(this, new CameraUpdateEventArgs(angle, operation));
         }
@@ -261,7 +261,7 @@ namespace CyleVel.Controls
             {
                 return default(T);
             }
-            return (T)child;
+            return (T)(object)child;
         }
 
         public void HideFourDirectionsButton()

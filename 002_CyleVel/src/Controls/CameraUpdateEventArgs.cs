@@ -7,7 +7,7 @@ namespace CyleVel.Controls
         /// <summary>
         /// Value is an absolute angle or a change in angle depending on the operation.
         /// </summary>
-        public CameraUpdateEventArgs(Point position, NavigationDirection operation)
+        public CameraUpdateEventArgs(Point position, CameraOperation operation)
         {
             Value = position;
             CameraOperation = operation;

@@ -11,6 +11,8 @@ namespace CyleVel.Util
     /// </summary>
     public sealed class ScreenshotEventArgs
     {
-        public ScreenshotEventArgs(ImageStream param) { }
+        public ScreenshotEventArgs(ImageStream param) { ImageStream = param; }
+
+        public ImageStream ImageStream { get; }
     }
 }

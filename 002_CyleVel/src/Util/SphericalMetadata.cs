@@ -10,5 +10,8 @@ namespace CyleVel.Util
     /// </summary>
     public sealed class SphericalMetadata
     {
+        public bool IsSpherical { get; set; }
+        public double? HeadingDegrees { get; set; }
+        public double? PitchDegrees { get; set; }
     }
 }
