@@ -559,7 +559,8 @@ namespace Windows.UI.Xaml.Controls
 
     /// <summary>
     /// Keeps its source, position, rates and state. Play, Pause and Stop set the state and raise
-    /// CurrentStateChanged when it changes; a new source raises MediaOpened through the dispatcher.
+    /// CurrentStateChanged when it changes; a new source starts at 0 and raises MediaOpened through
+    /// the dispatcher.
     /// </summary>
     public sealed class MediaElement : FrameworkElement
     {
@@ -657,6 +658,7 @@ namespace Windows.UI.Xaml.Controls
 
         private void Open()
         {
+            Position = TimeSpan.Zero;
             Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => MediaOpened?.Invoke(this, new RoutedEventArgs()));
         }
 
