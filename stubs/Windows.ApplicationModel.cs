@@ -13,10 +13,7 @@ namespace Windows.ApplicationModel.DataTransfer
 {
     public enum DataPackageOperation
     {
-        None = 0,
         Copy = 1,
-        Move = 2,
-        Link = 4,
     }
 
     public static class StandardDataFormats

@@ -106,7 +106,6 @@ namespace Windows.Foundation.Collections
 
 namespace Windows.Foundation.Metadata
 {
-    [AttributeUsage(AttributeTargets.Method)]
     public sealed class OverloadAttribute : Attribute
     {
         public OverloadAttribute(string method)

@@ -55,7 +55,6 @@ namespace Windows.Media.Editing
     public enum VideoFramePrecision
     {
         NearestFrame,
-        NearestKeyFrame,
     }
 
     /// <summary>

@@ -11,11 +11,10 @@ namespace Windows.Media
 {
     public enum MediaPlaybackStatus
     {
-        Closed,
-        Changing,
-        Stopped,
-        Playing,
-        Paused,
+        Closed = 0,
+        Stopped = 2,
+        Playing = 3,
+        Paused = 4,
     }
 
     public enum SystemMediaTransportControlsButton
@@ -23,13 +22,6 @@ namespace Windows.Media
         Play,
         Pause,
         Stop,
-        Record,
-        FastForward,
-        Rewind,
-        Next,
-        Previous,
-        ChannelUp,
-        ChannelDown,
     }
 
     public sealed class SystemMediaTransportControlsButtonPressedEventArgs

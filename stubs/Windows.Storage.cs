@@ -11,7 +11,6 @@ namespace Windows.Storage
     public enum FileAccessMode
     {
         Read,
-        ReadWrite,
     }
 
     public interface IStorageItem

@@ -23,10 +23,7 @@ namespace Windows.UI.Core
 {
     public enum CoreDispatcherPriority
     {
-        Idle = -2,
-        Low = -1,
         Normal = 0,
-        High = 1,
     }
 
     public delegate void DispatchedHandler();
@@ -757,10 +754,8 @@ namespace Windows.UI.Xaml.Media
 
     public enum Stretch
     {
-        None,
-        Fill,
-        Uniform,
-        UniformToFill,
+        Fill = 1,
+        Uniform = 2,
     }
 
     public sealed class GeneralTransform

@@ -185,6 +185,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheTransportControlsSizeReachesTheEffect()
+        {
+            CustomMediaElement2 player = Play(SphericalFile("size.mp4"));
+
+            TransportControls(player).Arrange(new Rect(0, 0, 1280, 720));
+
+            Assert.Equal(1280f, Effects(player)[0].Properties["Width"]);
+            Assert.Equal(720f, Effects(player)[0].Properties["Height"]);
+        }
+
+        [Fact]
         public void TheMediaEndTurnsTheCameraBackToTheFilesInitialViewAndStops()
         {
             CustomMediaElement2 player = Play(SphericalFile("end.mp4"));
