@@ -656,7 +656,7 @@ namespace Windows.UI.Xaml.Controls
         private void Open()
         {
             Position = TimeSpan.Zero;
-            Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => MediaOpened?.Invoke(this, new RoutedEventArgs()));
+            _ = Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => MediaOpened?.Invoke(this, new RoutedEventArgs()));
         }
 
         private void SetState(MediaElementState state)
