@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using CyleVel;
 using CyleVel.Controls;
@@ -89,22 +90,22 @@ namespace Tests
 
         // Job 29
         [Fact]
-        public void LoadingAFilePlaysItAndAReloadKeepsThePosition()
+        public async Task LoadingAFilePlaysItAndAReloadKeepsThePosition()
         {
             CustomMediaElement2 player = new CustomMediaElement2 { SourceToPlay = Mp4.File("load.mp4") };
             Assert.True(player.IsSourceLoaded);
             Assert.Equal(MediaElementState.Playing, player.MediaElement.CurrentState);
             player.Position = TimeSpan.FromSeconds(5);
 
-            player.StartSphericalViewAsync();
+            await player.StartSphericalViewAsync();
 
             Assert.Equal(TimeSpan.FromSeconds(5), player.Position);
         }
 
         [Fact]
-        public void AnAdaptiveStreamLoadsAsAVideoStream()
+        public async Task AnAdaptiveStreamLoadsAsAVideoStream()
         {
-            AdaptiveMediaSource stream = AdaptiveMediaSource.CreateFromUriAsync(new Uri("http://localhost/video.m3u8")).GetAwaiter().GetResult().MediaSource;
+            AdaptiveMediaSource stream = (await AdaptiveMediaSource.CreateFromUriAsync(new Uri("http://localhost/video.m3u8"))).MediaSource;
 
             CustomMediaElement2 player = new CustomMediaElement2 { StreamToPlay = stream };
 
@@ -127,22 +128,22 @@ namespace Tests
 
         // Job 30
         [Fact]
-        public void ASphericalFilePlaysThroughSingleView360EffectAndMultiViewSwapsIt()
+        public async Task ASphericalFilePlaysThroughSingleView360EffectAndMultiViewSwapsIt()
         {
             CustomMediaElement2 player = Play(SphericalFile("spherical.mp4"));
             Assert.True(player.IsInSphericalViewMode);
             Assert.Equal(typeof(SingleView360Effect).FullName, Assert.Single(Effects(player)).ActivatableClassId);
             Assert.Equal(Stretch.Fill, player.MediaElement.Stretch);
 
-            player.StartMultiSphericalViewAsync();
+            await player.StartMultiSphericalViewAsync();
             Assert.True(player.IsInMultiSphericalViewMode);
             Assert.Equal(typeof(MultiView360Effect).FullName, Assert.Single(Effects(player)).ActivatableClassId);
 
-            player.StopMultiSphericalViewAsync();
+            await player.StopMultiSphericalViewAsync();
             Assert.False(player.IsInMultiSphericalViewMode);
             Assert.Equal(typeof(SingleView360Effect).FullName, Assert.Single(Effects(player)).ActivatableClassId);
 
-            player.StopSphericalViewAsync();
+            await player.StopSphericalViewAsync();
             Assert.False(player.IsInSphericalViewMode);
             Assert.Empty(Effects(player));
             Assert.Equal(Stretch.Uniform, player.MediaElement.Stretch);
@@ -163,11 +164,11 @@ namespace Tests
         }
 
         [Fact]
-        public void MultiViewNeedsSphericalView()
+        public async Task MultiViewNeedsSphericalView()
         {
             CustomMediaElement2 player = new CustomMediaElement2 { SourceToPlay = Mp4.File("multi-flat.mp4") };
 
-            player.StartMultiSphericalViewAsync();
+            await player.StartMultiSphericalViewAsync();
 
             Assert.False(player.IsInMultiSphericalViewMode);
             Assert.Empty(Effects(player));
@@ -293,22 +294,22 @@ namespace Tests
         }
 
         [Fact]
-        public void APausedFrameIsCapturedWithoutTakingTheEffectOffTheClip()
+        public async Task APausedFrameIsCapturedWithoutTakingTheEffectOffTheClip()
         {
             CustomMediaElement2 player = Play(SphericalFile("capture.mp4"));
             player.Pause();
 
-            Assert.NotNull(player.CapturePausedFrameWithoutEffectAsync().GetAwaiter().GetResult());
+            Assert.NotNull(await player.CapturePausedFrameWithoutEffectAsync());
             Assert.Single(Effects(player));
         }
 
         [Fact]
-        public void WithoutASourceThereIsNoScreenshot()
+        public async Task WithoutASourceThereIsNoScreenshot()
         {
             CustomMediaElement2 player = new CustomMediaElement2();
 
-            Assert.Null(player.GetScreenshotAsync().GetAwaiter().GetResult());
-            Assert.Null(player.CapturePausedFrameWithoutEffectAsync().GetAwaiter().GetResult());
+            Assert.Null(await player.GetScreenshotAsync());
+            Assert.Null(await player.CapturePausedFrameWithoutEffectAsync());
         }
 
         // Job 33
