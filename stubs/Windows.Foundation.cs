@@ -68,6 +68,8 @@ namespace Windows.Foundation
         }
     }
 
+    public delegate void TypedEventHandler<TSender, TResult>(TSender sender, TResult args);
+
     public interface IAsyncAction
     {
     }
@@ -186,6 +188,16 @@ namespace Windows.Foundation.Collections
 
     public sealed class PropertySet : Dictionary<string, object>, IPropertySet
     {
+    }
+}
+
+namespace Windows.Foundation.Metadata
+{
+    public sealed class OverloadAttribute : Attribute
+    {
+        public OverloadAttribute(string method)
+        {
+        }
     }
 }
 
