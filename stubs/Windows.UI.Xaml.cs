@@ -487,8 +487,9 @@ namespace Windows.UI.Xaml.Controls
         {
         }
 
-        // No template is applied here, so no part is found.
-        protected DependencyObject GetTemplateChild(string childName)
+        // No template is applied here, so no part is found. An object, as the callers cast it to their
+        // own part type.
+        protected object GetTemplateChild(string childName)
         {
             return null;
         }

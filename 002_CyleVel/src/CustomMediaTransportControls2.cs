@@ -899,7 +899,7 @@ namespace CyleVel
             else
             {
                 // Return the child
-                return (T)(object)child;
+                return (T)child;
             }
         }
     }

@@ -199,7 +199,7 @@ namespace CyleVel.Controls
             {
                 return default(T);
             }
-            return (T)(object)child;
+            return (T)child;
         }
 
         public void SetBitmap(SoftwareBitmap softwareBitmap)

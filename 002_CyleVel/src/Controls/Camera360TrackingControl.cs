@@ -261,7 +261,7 @@ namespace CyleVel.Controls
             {
                 return default(T);
             }
-            return (T)(object)child;
+            return (T)child;
         }
 
         public void HideFourDirectionsButton()
