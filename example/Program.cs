@@ -57,8 +57,8 @@ class Program
         player.SourceToPlay = StorageFile.GetFileFromPathAsync(path).GetAwaiter().GetResult();
         Console.WriteLine("source loaded: " + player.IsSourceLoaded + ", " + player.MediaElement.CurrentState);
         Console.WriteLine(player.IsInSphericalViewMode ? "spherical: plays in the 360° view" : "flat: plays without the 360° view");
-        var effects = player.currentMediaComposition.Clips[0].VideoEffectDefinitions;
-        Console.WriteLine("effect on the clip: " + (effects.Count == 0 ? "none" : string.Join(", ", effects.Select(effect => effect.ActivatableClassId))));
+        var effects = player.currentMediaComposition?.Clips[0].VideoEffectDefinitions;
+        Console.WriteLine("effect on the clip: " + (effects == null || effects.Count == 0 ? "none" : string.Join(", ", effects.Select(effect => effect.ActivatableClassId))));
     }
 
     /// <summary>

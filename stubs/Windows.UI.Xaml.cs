@@ -557,8 +557,8 @@ namespace Windows.UI.Xaml.Controls
 
     /// <summary>
     /// Keeps its source, position, rates and state. Play, Pause and Stop set the state and raise
-    /// CurrentStateChanged when it changes; a new source starts at 0 and raises MediaOpened through
-    /// the dispatcher.
+    /// CurrentStateChanged when it changes; a new source starts at 0, and through the dispatcher goes
+    /// to Opening and raises MediaOpened.
     /// </summary>
     public sealed class MediaElement : FrameworkElement
     {
@@ -657,7 +657,11 @@ namespace Windows.UI.Xaml.Controls
         private void Open()
         {
             Position = TimeSpan.Zero;
-            _ = Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => MediaOpened?.Invoke(this, new RoutedEventArgs()));
+            _ = Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
+            {
+                SetState(MediaElementState.Opening);
+                MediaOpened?.Invoke(this, new RoutedEventArgs());
+            });
         }
 
         private void SetState(MediaElementState state)

@@ -149,6 +149,20 @@ namespace Tests
             Assert.Equal(Stretch.Uniform, player.MediaElement.Stretch);
         }
 
+        [Fact]
+        public void ASecondSphericalFileInThePlayerGetsItsOwn360View()
+        {
+            CustomMediaElement2 player = Play(SphericalFile("first.mp4"));
+
+            player.SourceToPlay = Mp4.File("second.mp4", Mp4.Spherical("270.5", "30"));
+            Assert.True(player.IsInSphericalViewMode);
+            Assert.Equal(typeof(SingleView360Effect).FullName, Assert.Single(Effects(player)).ActivatableClassId);
+
+            player.MediaElement.RaiseMediaEnded();
+            Assert.Equal(270.5f, Effects(player)[0].Properties["SpinX"]);
+            Assert.Equal(30f, Effects(player)[0].Properties["SpinY"]);
+        }
+
         [Theory]
         [InlineData(false, true)]
         [InlineData(true, false)]

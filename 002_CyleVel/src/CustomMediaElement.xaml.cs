@@ -560,6 +560,7 @@ namespace CyleVel
                     if (currentMediaComposition == null)
                     {
                         currentStorageFile = storageFile;
+                        hasSetupSpherical = false;
                         IsInSphericalViewMode = false;
                         VideoHasSphericalMetadata = false;
 
