@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Windows.Media.Effects;
 
 namespace Windows.Graphics.DirectX
 {
@@ -27,14 +28,17 @@ namespace Windows.Graphics.DirectX.Direct3D11
     }
 
     /// <summary>
-    /// One call made on a surface: its name and its arguments.
+    /// One call made on a surface: its name and its arguments, and its text as it was made.
     /// </summary>
     public sealed class DrawCall
     {
+        private readonly string text;
+
         public DrawCall(string name, object[] args)
         {
             Name = name;
             Args = args;
+            text = Name + "(" + string.Join(", ", Args.Select(arg => arg == null ? "null" : arg is string ? "\"" + arg + "\"" : arg.ToString())) + ")";
         }
 
         public string Name { get; }
@@ -42,7 +46,7 @@ namespace Windows.Graphics.DirectX.Direct3D11
 
         public override string ToString()
         {
-            return Name + "(" + string.Join(", ", Args.Select(arg => arg == null ? "null" : arg is string ? "\"" + arg + "\"" : arg.ToString())) + ")";
+            return text;
         }
     }
 
@@ -95,12 +99,22 @@ namespace Windows.Graphics.Imaging
     }
 
     /// <summary>
-    /// An encoded image; nothing is encoded here, so it holds no bytes.
+    /// An encoded image; nothing is encoded here, so it holds no bytes, only what it was taken from.
     /// </summary>
     public sealed class ImageStream
     {
-        internal ImageStream()
+        internal ImageStream(TimeSpan timeFromStart, int width, int height, IList<VideoEffectDefinition> videoEffectDefinitions)
         {
+            TimeFromStart = timeFromStart;
+            Width = width;
+            Height = height;
+            VideoEffectDefinitions = videoEffectDefinitions;
         }
+
+        // Stand-in members: the time, the size and the effects on the first clip it was taken with.
+        public TimeSpan TimeFromStart { get; }
+        public int Width { get; }
+        public int Height { get; }
+        public IList<VideoEffectDefinition> VideoEffectDefinitions { get; }
     }
 }

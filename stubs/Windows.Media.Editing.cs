@@ -1,9 +1,12 @@
 // Stand-in for the Windows Runtime's media editing types (Windows.Media.Editing, with the encoding
-// profile a composition gives): clips, compositions and overlays hold what they are given; nothing is
-// decoded.
+// profile a composition gives): clips, compositions and overlays hold what they are given; a clip made
+// from a file reads its length and video size from the file's MP4 box tree; nothing is decoded.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
@@ -24,15 +27,73 @@ namespace Windows.Media.Editing
 
         public IDictionary<string, string> UserData { get; private set; } = new Dictionary<string, string>();
         public IList<VideoEffectDefinition> VideoEffectDefinitions { get; private set; } = new List<VideoEffectDefinition>();
+        internal TimeSpan OriginalDuration { get; private set; }
+        internal uint Width { get; private set; }
+        internal uint Height { get; private set; }
 
+        /// <summary>
+        /// The length is moov/mvhd's duration over its timescale; the size is the 16.16 width and height at
+        /// the end of the first moov/trak/tkhd that has one. A file without them gives 0 and 0x0.
+        /// </summary>
         public static IAsyncOperation<MediaClip> CreateFromFileAsync(IStorageFile file)
         {
-            return Task.FromResult(new MediaClip()).AsAsyncOperation();
+            MediaClip clip = new MediaClip();
+            byte[] data = File.ReadAllBytes(file.Path);
+            foreach (var moov in Boxes(data, 0, data.Length).Where(box => box.Type == "moov"))
+            {
+                foreach (var box in Boxes(data, moov.Start, moov.End))
+                {
+                    if (box.Type == "mvhd")
+                    {
+                        bool version1 = data[box.Start] == 1;
+                        uint timescale = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(box.Start + (version1 ? 20 : 12)));
+                        ulong duration = version1 ? BinaryPrimitives.ReadUInt64BigEndian(data.AsSpan(box.Start + 24)) : BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(box.Start + 16));
+                        clip.OriginalDuration = timescale == 0 ? TimeSpan.Zero : TimeSpan.FromSeconds((double)duration / timescale);
+                    }
+                    else if (box.Type == "trak" && clip.Width == 0)
+                    {
+                        foreach (var tkhd in Boxes(data, box.Start, box.End).Where(child => child.Type == "tkhd"))
+                        {
+                            clip.Width = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(tkhd.End - 8)) >> 16;
+                            clip.Height = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(tkhd.End - 4)) >> 16;
+                        }
+                    }
+                }
+            }
+            return Task.FromResult(clip).AsAsyncOperation();
+        }
+
+        /// <summary>
+        /// The boxes between start and end: each one's type and where its content starts and ends.
+        /// </summary>
+        private static IEnumerable<(string Type, int Start, int End)> Boxes(byte[] data, int start, int end)
+        {
+            while (end - start >= 8)
+            {
+                long size = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(start));
+                int header = 8;
+                if (size == 1 && end - start >= 16)
+                {
+                    size = (long)BinaryPrimitives.ReadUInt64BigEndian(data.AsSpan(start + 8));
+                    header = 16;
+                }
+                else if (size == 0)
+                {
+                    size = end - start;
+                }
+                if (size < header)
+                {
+                    yield break;
+                }
+                int boxEnd = (int)Math.Min(start + size, end);
+                yield return (Encoding.ASCII.GetString(data, start + 4, 4), start + header, boxEnd);
+                start = boxEnd;
+            }
         }
 
         public static MediaClip CreateFromColor(Color color, TimeSpan originalDuration)
         {
-            return new MediaClip();
+            return new MediaClip { OriginalDuration = originalDuration };
         }
 
         public MediaClip Clone()
@@ -41,6 +102,9 @@ namespace Windows.Media.Editing
             {
                 UserData = new Dictionary<string, string>(UserData),
                 VideoEffectDefinitions = new List<VideoEffectDefinition>(VideoEffectDefinitions),
+                OriginalDuration = OriginalDuration,
+                Width = Width,
+                Height = Height,
             };
         }
     }
@@ -64,13 +128,14 @@ namespace Windows.Media.Editing
     }
 
     /// <summary>
-    /// Holds its clips. Nothing is decoded, so it has no length and no video size, and a thumbnail or a
-    /// media stream source made from it holds no pictures.
+    /// Holds its clips. Its length is theirs and its video size the first one's. Nothing is decoded, so
+    /// a thumbnail keeps only what it was taken from, and a media stream source made from it holds no
+    /// pictures.
     /// </summary>
     public sealed class MediaComposition
     {
         public IList<MediaClip> Clips { get; private set; } = new List<MediaClip>();
-        public TimeSpan Duration => TimeSpan.Zero;
+        public TimeSpan Duration => new TimeSpan(Clips.Sum(clip => clip.OriginalDuration.Ticks));
 
         public MediaComposition Clone()
         {
@@ -79,12 +144,12 @@ namespace Windows.Media.Editing
 
         public MediaEncodingProfile CreateDefaultEncodingProfile()
         {
-            return new MediaEncodingProfile { Video = new VideoEncodingProperties() };
+            return new MediaEncodingProfile { Video = new VideoEncodingProperties { Width = Clips.FirstOrDefault()?.Width ?? 0, Height = Clips.FirstOrDefault()?.Height ?? 0 } };
         }
 
         public IAsyncOperation<ImageStream> GetThumbnailAsync(TimeSpan timeFromStart, int scaledWidth, int scaledHeight, VideoFramePrecision framePrecision)
         {
-            return Task.FromResult(new ImageStream()).AsAsyncOperation();
+            return Task.FromResult(new ImageStream(timeFromStart, scaledWidth, scaledHeight, Clips[0].VideoEffectDefinitions.ToList())).AsAsyncOperation();
         }
 
         public MediaStreamSource GenerateMediaStreamSource()

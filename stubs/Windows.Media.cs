@@ -204,10 +204,13 @@ namespace Windows.Media.MediaProperties
     public sealed class AudioEncodingProperties
     {
         public string Subtype { get; set; }
+        public uint SampleRate { get; set; }
+        public uint ChannelCount { get; set; }
+        public uint BitsPerSample { get; set; }
 
         public static AudioEncodingProperties CreatePcm(uint sampleRate, uint channelCount, uint bitsPerSample)
         {
-            return new AudioEncodingProperties { Subtype = "PCM" };
+            return new AudioEncodingProperties { Subtype = "PCM", SampleRate = sampleRate, ChannelCount = channelCount, BitsPerSample = bitsPerSample };
         }
     }
 }

@@ -15,6 +15,7 @@ using Microsoft.Graphics.Canvas.UI.Xaml;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Foundation;
 using Windows.Graphics.DirectX.Direct3D11;
+using Windows.Graphics.Imaging;
 using Windows.Media;
 using Windows.Media.Effects;
 using Windows.Media.Streaming.Adaptive;
@@ -280,15 +281,21 @@ namespace Tests
 
         // Job 32
         [Fact]
-        public void TheScreenshotButtonHandsItsScreenshotToTheVideoSnapshotCommand()
+        public async Task TheScreenshotButtonHandsAScreenshotAtThePositionAndTheFilesSizeToTheVideoSnapshotCommand()
         {
             Command snapshot = new Command();
-            CustomMediaElement2 player = Play(SphericalFile("screenshot.mp4"));
+            CustomMediaElement2 player = Play(Mp4.Movie("screenshot.mp4", 10, 1280, 640, Mp4.Spherical("90", "-10")));
             player.VideoSnapshot = snapshot;
+            player.MediaElement.Position = TimeSpan.FromSeconds(5);
 
             Raise(TransportControls(player), "ScreenshotButton_Tap", null, new TappedRoutedEventArgs());
 
-            Assert.NotNull(Assert.IsType<ScreenshotEventArgs>(snapshot.Parameter).ImageStream);
+            ImageStream screenshot = Assert.IsType<ScreenshotEventArgs>(snapshot.Parameter).ImageStream;
+            Assert.Equal((TimeSpan.FromSeconds(5), 1280, 640), (screenshot.TimeFromStart, screenshot.Width, screenshot.Height));
+            Assert.Equal(typeof(SingleView360Effect).FullName, Assert.Single(screenshot.VideoEffectDefinitions).ActivatableClassId);
+
+            player.MediaElement.Position = TimeSpan.FromSeconds(11);
+            Assert.Equal(TimeSpan.FromSeconds(10), (await player.GetScreenshotAsync()).TimeFromStart);
         }
 
         [Fact]
@@ -310,10 +317,13 @@ namespace Tests
         [Fact]
         public async Task APausedFrameIsCapturedWithoutTakingTheEffectOffTheClip()
         {
-            CustomMediaElement2 player = Play(SphericalFile("capture.mp4"));
+            CustomMediaElement2 player = Play(Mp4.Movie("capture.mp4", 10, 1280, 640, Mp4.Spherical("90", "-10")));
             player.Pause();
 
-            Assert.NotNull(await player.CapturePausedFrameWithoutEffectAsync());
+            ImageStream frame = await player.CapturePausedFrameWithoutEffectAsync();
+
+            Assert.Equal((3840, 1920), (frame.Width, frame.Height));
+            Assert.Empty(frame.VideoEffectDefinitions);
             Assert.Single(Effects(player));
         }
 

@@ -52,7 +52,21 @@ namespace Tests
         /// </summary>
         public static StorageFile File(string name, params byte[][] trakBoxes)
         {
-            return Write(name, Box("ftyp", Encoding.ASCII.GetBytes("isom\0\0\u0002\0isommp41")), Box("moov", Box("mvhd", new byte[100]), Box("trak", new[] { Box("tkhd", new byte[84]) }.Concat(trakBoxes).ToArray())), Box("mdat", new byte[32]));
+            return Movie(name, 0, 0, 0, trakBoxes);
+        }
+
+        /// <summary>
+        /// As File, with the movie's length in seconds in mvhd and the track's size in tkhd.
+        /// </summary>
+        public static StorageFile Movie(string name, uint seconds, uint width, uint height, params byte[][] trakBoxes)
+        {
+            byte[] mvhd = new byte[100];
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(12), 1000);
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(16), seconds * 1000);
+            byte[] tkhd = new byte[84];
+            BinaryPrimitives.WriteUInt32BigEndian(tkhd.AsSpan(76), width << 16);
+            BinaryPrimitives.WriteUInt32BigEndian(tkhd.AsSpan(80), height << 16);
+            return Write(name, Box("ftyp", Encoding.ASCII.GetBytes("isom\0\0\u0002\0isommp41")), Box("moov", Box("mvhd", mvhd), Box("trak", new[] { Box("tkhd", tkhd) }.Concat(trakBoxes).ToArray())), Box("mdat", new byte[32]));
         }
 
         public static StorageFile Write(string name, params byte[][] boxes)
