@@ -38,24 +38,28 @@ namespace Windows.Media.Editing
         public static IAsyncOperation<MediaClip> CreateFromFileAsync(IStorageFile file)
         {
             MediaClip clip = new MediaClip();
-            byte[] data = File.ReadAllBytes(file.Path);
-            foreach (var moov in Boxes(data, 0, data.Length).Where(box => box.Type == "moov"))
+            using (FileStream stream = File.OpenRead(file.Path))
             {
-                foreach (var box in Boxes(data, moov.Start, moov.End))
+                foreach (var moov in Boxes(stream, 0, stream.Length).Where(box => box.Type == "moov"))
                 {
-                    if (box.Type == "mvhd")
+                    foreach (var box in Boxes(stream, moov.Start, moov.End))
                     {
-                        bool version1 = data[box.Start] == 1;
-                        uint timescale = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(box.Start + (version1 ? 20 : 12)));
-                        ulong duration = version1 ? BinaryPrimitives.ReadUInt64BigEndian(data.AsSpan(box.Start + 24)) : BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(box.Start + 16));
-                        clip.OriginalDuration = timescale == 0 ? TimeSpan.Zero : TimeSpan.FromSeconds((double)duration / timescale);
-                    }
-                    else if (box.Type == "trak" && clip.Width == 0)
-                    {
-                        foreach (var tkhd in Boxes(data, box.Start, box.End).Where(child => child.Type == "tkhd"))
+                        if (box.Type == "mvhd")
                         {
-                            clip.Width = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(tkhd.End - 8)) >> 16;
-                            clip.Height = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(tkhd.End - 4)) >> 16;
+                            byte[] mvhd = Read(stream, box.Start, 32);
+                            bool version1 = mvhd[0] == 1;
+                            uint timescale = BinaryPrimitives.ReadUInt32BigEndian(mvhd.AsSpan(version1 ? 20 : 12));
+                            ulong duration = version1 ? BinaryPrimitives.ReadUInt64BigEndian(mvhd.AsSpan(24)) : BinaryPrimitives.ReadUInt32BigEndian(mvhd.AsSpan(16));
+                            clip.OriginalDuration = timescale == 0 ? TimeSpan.Zero : TimeSpan.FromSeconds((double)duration / timescale);
+                        }
+                        else if (box.Type == "trak" && clip.Width == 0)
+                        {
+                            foreach (var tkhd in Boxes(stream, box.Start, box.End).Where(child => child.Type == "tkhd"))
+                            {
+                                byte[] size = Read(stream, tkhd.End - 8, 8);
+                                clip.Width = BinaryPrimitives.ReadUInt32BigEndian(size) >> 16;
+                                clip.Height = BinaryPrimitives.ReadUInt32BigEndian(size.AsSpan(4)) >> 16;
+                            }
                         }
                     }
                 }
@@ -64,31 +68,41 @@ namespace Windows.Media.Editing
         }
 
         /// <summary>
-        /// The boxes between start and end: each one's type and where its content starts and ends.
+        /// The boxes between start and end: each one's type and where its content starts and ends. Only
+        /// their headers are read.
         /// </summary>
-        private static IEnumerable<(string Type, int Start, int End)> Boxes(byte[] data, int start, int end)
+        private static IEnumerable<(string Type, long Start, long End)> Boxes(Stream stream, long start, long end)
         {
             while (end - start >= 8)
             {
-                long size = BinaryPrimitives.ReadUInt32BigEndian(data.AsSpan(start));
-                int header = 8;
+                byte[] header = Read(stream, start, 8);
+                long size = BinaryPrimitives.ReadUInt32BigEndian(header);
+                int headerSize = 8;
                 if (size == 1 && end - start >= 16)
                 {
-                    size = (long)BinaryPrimitives.ReadUInt64BigEndian(data.AsSpan(start + 8));
-                    header = 16;
+                    size = (long)BinaryPrimitives.ReadUInt64BigEndian(Read(stream, start + 8, 8));
+                    headerSize = 16;
                 }
                 else if (size == 0)
                 {
                     size = end - start;
                 }
-                if (size < header)
+                if (size < headerSize)
                 {
                     yield break;
                 }
-                int boxEnd = (int)Math.Min(start + size, end);
-                yield return (Encoding.ASCII.GetString(data, start + 4, 4), start + header, boxEnd);
+                long boxEnd = Math.Min(start + size, end);
+                yield return (Encoding.ASCII.GetString(header, 4, 4), start + headerSize, boxEnd);
                 start = boxEnd;
             }
+        }
+
+        private static byte[] Read(Stream stream, long position, int count)
+        {
+            byte[] bytes = new byte[count];
+            stream.Position = position;
+            stream.ReadExactly(bytes);
+            return bytes;
         }
 
         public static MediaClip CreateFromColor(Color color, TimeSpan originalDuration)
