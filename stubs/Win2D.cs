@@ -169,6 +169,11 @@ namespace Microsoft.Graphics.Canvas
             Record(nameof(DrawImage), image, x, y);
         }
 
+        public void DrawImage(ICanvasImage image, float x, float y, Rect sourceRectangle)
+        {
+            Record(nameof(DrawImage), image, x, y, sourceRectangle);
+        }
+
         public void DrawImage(ICanvasImage image, float x, float y, Rect sourceRectangle, float opacity)
         {
             Record(nameof(DrawImage), image, x, y, sourceRectangle, opacity);

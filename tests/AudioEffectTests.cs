@@ -42,6 +42,7 @@ namespace Tests
         [InlineData(typeof(FadeOutAudioEffect), 8.5, 1)]
         [InlineData(typeof(FadeOutAudioEffect), 10.0, 0)]
         [InlineData(typeof(FadeOutAudioEffect), 10.5, 1)]
+        [InlineData(typeof(FadeOutAudioEffect), null, 1)]
         [InlineData(typeof(VolumeAudioEffect), 8.5, 0.5)]
         [InlineData(typeof(VolumeAudioEffect), 10.0, 0)]
         [InlineData(typeof(VolumeAudioEffect), 10.5, 0.5)]

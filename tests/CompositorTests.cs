@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Microsoft.Graphics.Canvas.Effects;
@@ -37,6 +38,14 @@ namespace Tests
             ScaleEffect scale = (ScaleEffect)key.Source;
             Assert.Equal(new Vector2(0.5f, 0.5f), scale.Scale);
             Assert.True(IsOverlay(scale.Source, context));
+
+            // The background is drawn once, under every overlay, and also with no overlay.
+            IList<DrawCall> two = Host.Composite(compositor, 0, Host.Overlay(Middle, 0), Host.Overlay(Canvas, 0)).Draws();
+            Assert.Equal(3, two.Count);
+            Assert.Contains("Scale=<0.5, 0.5>", two[1].ToString());
+            Assert.Contains("Scale=<1, 1>", two[2].ToString());
+            CompositeVideoFrameContext none = Host.Composite(compositor, 0);
+            Assert.True(Host.Wraps(Assert.Single(none.Draws()).Args[0], none.BackgroundFrame));
         }
 
         [Theory]
@@ -47,25 +56,29 @@ namespace Tests
             IVideoCompositor compositor = Host.StartCompositor((IVideoCompositor)Activator.CreateInstance(compositorClass), new PropertySet());
             MediaOverlay overlay = Host.Overlay(Middle, 1);
 
-            Assert.Equal(new[] { atDelay, aQuarterSecondOn, halfASecondOn }, new[] { 1, 1.25, 1.5 }.Select(seconds => (float)Host.Composite(compositor, seconds, overlay).Draws().Single().Args[3]));
+            Assert.Equal(new[] { atDelay, aQuarterSecondOn, halfASecondOn }, new[] { 1, 1.25, 1.5 }.Select(seconds => (float)Host.Composite(compositor, seconds, overlay).Draws()[1].Args[3]));
             CompositeVideoFrameContext context = Host.Composite(compositor, 1.25, overlay);
-            Assert.True(IsOverlay(context.Draws()[0].Args[0], context));
-            Assert.Equal(new object[] { Canvas, Middle }, context.Draws()[0].Args.Skip(1).Take(2));
+            Assert.Equal(2, context.Draws().Count);
+            Assert.True(Host.Wraps(context.Draws()[0].Args[0], context.BackgroundFrame));
+            Assert.True(IsOverlay(context.Draws()[1].Args[0], context));
+            Assert.Equal(new object[] { Middle, Canvas }, context.Draws()[1].Args.Skip(1).Take(2));
         }
 
         [Fact]
-        public void FadeCompositorsLeaveTheOutputUntouchedWhenFadingIsOffOrThereIsNothingToFade()
+        public void FadeCompositorsDrawOnlyTheBackgroundWhenFadingIsOffOrThereIsNothingToFade()
         {
             FadeOutCompositor compositor = Host.StartCompositor(new FadeOutCompositor(), new PropertySet { ["EnableFadeOut"] = false });
-            Assert.Empty(Host.Composite(compositor, 1, Host.Overlay(Middle, 0)).Draws());
+            CompositeVideoFrameContext off = Host.Composite(compositor, 1, Host.Overlay(Middle, 0));
+            Assert.True(Host.Wraps(Assert.Single(off.Draws()).Args[0], off.BackgroundFrame));
 
             compositor.SetProperties(new PropertySet());
-            Assert.Empty(Host.Composite(compositor, 1).Draws());
+            Assert.Single(Host.Composite(compositor, 1).Draws());
             CompositeVideoFrameContext untimed = new CompositeVideoFrameContext(new[] { Host.Frame(0).Direct3DSurface }, Host.Frame(0), Host.Frame(0), new[] { Host.Overlay(Middle, 0) });
             untimed.OutputFrame.RelativeTime = null;
             compositor.CompositeFrame(untimed);
-            Assert.Empty(untimed.Draws());
-            Assert.Empty(Host.Composite(Host.StartCompositor(new TransitionFadeCompositor(), new PropertySet()), 1).Draws());
+            Assert.Single(untimed.Draws());
+            CompositeVideoFrameContext none = Host.Composite(Host.StartCompositor(new TransitionFadeCompositor(), new PropertySet()), 1);
+            Assert.True(Host.Wraps(Assert.Single(none.Draws()).Args[0], none.BackgroundFrame));
         }
 
         [Fact]
@@ -84,6 +97,9 @@ namespace Tests
             DrawCall background = context.Draws()[2];
             Assert.True(Host.Wraps(background.Args[0], context.BackgroundFrame));
             Assert.Equal(new object[] { Canvas, Canvas, 0.5f }, background.Args.Skip(1));
+
+            // A second overlay is drawn beside the first, not over a cleared frame.
+            Assert.Equal(new[] { "Clear", "DrawImage", "DrawImage", "DrawImage", "DrawImage" }, Host.Composite(compositor, 1.25, overlay, Host.Overlay(Middle, 1)).Draws().Select(draw => draw.Name));
         }
 
         [Theory]
@@ -100,6 +116,8 @@ namespace Tests
             Vector2 first = Vector2.Transform(new Vector2(fromX, fromY), transform);
             Vector2 second = Vector2.Transform(new Vector2(fromX2, fromY2), transform);
             Assert.True(Vector2.Distance(new Vector2(toX, toY), first) < 0.01 && Vector2.Distance(new Vector2(toX2, toY2), second) < 0.01, first + " " + second);
+            // The next clip, neither rotated nor a turned photo, keeps none of it.
+            Host.Near(Matrix3x2.Identity, ((Transform2DEffect)Host.Composite(compositor, 0, Host.Overlay(Canvas, 0)).Draws()[1].Args[0]).TransformMatrix);
         }
 
         [Fact]
@@ -108,12 +126,20 @@ namespace Tests
             OverlayBlendCompositor compositor = Host.StartCompositor(new OverlayBlendCompositor(), new PropertySet());
 
             CompositeVideoFrameContext context = Host.Composite(compositor, 0, Host.Overlay(Middle, 0));
-            BlendEffect blend = (BlendEffect)Assert.Single(context.Draws()).Args[0];
+            Assert.Equal(2, context.Draws().Count);
+            Assert.True(Host.Wraps(context.Draws()[0].Args[0], context.BackgroundFrame));
+            BlendEffect blend = (BlendEffect)context.Draws()[1].Args[0];
             Assert.Equal(BlendEffectMode.Screen, blend.Mode);
             Assert.True(Host.Wraps(blend.Foreground, context.BackgroundFrame));
             ScaleEffect scale = (ScaleEffect)blend.Background;
             Assert.Equal(new Vector2(0.5f, 0.5f), scale.Scale);
             Assert.True(IsOverlay(scale.Source, context));
+            Assert.Equal(new Rect(0, 0, 640, 360), context.Draws()[1].Args[3]);
+
+            // Each overlay's blend covers only its own area, so a smaller second one leaves the first showing.
+            IList<DrawCall> two = Host.Composite(compositor, 0, Host.Overlay(Middle, 0), Host.Overlay(new Rect(0, 0, 320, 180), 0)).Draws();
+            Assert.Equal(new object[] { new Rect(0, 0, 640, 360), new Rect(0, 0, 320, 180) }, two.Skip(1).Select(draw => draw.Args[3]));
+            Assert.Single(Host.Composite(compositor, 0).Draws());
         }
     }
 }

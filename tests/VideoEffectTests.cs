@@ -215,6 +215,13 @@ namespace Tests
             string layout = drawn[4].Args[0].ToString();
             Assert.Contains("\"Hello\"", layout);
             Assert.Contains("SetUnderline(0, 5, True), SetStrikethrough(0, 5, True), SetColor(0, 1, #FFEF2CC1)", layout);
+
+            // Without a stroke, an inner shadow is drawn over the drop shadow.
+            caption["HasStroke"] = false;
+            caption["IsInnerShadow"] = true;
+            effect = Host.Start(new CaptionEffect(), new PropertySet { ["Collection"] = new List<PropertySet> { caption } });
+            drawn = ((IDirect3DSurface)Host.Run(effect, 1).Draws()[1].Args[0]).DrawCalls;
+            Assert.Equal(new[] { typeof(CompositeEffect), typeof(PixelShaderEffect) }, drawn.Skip(2).Select(draw => draw.Args[0].GetType()));
         }
 
         [Fact]
@@ -222,8 +229,11 @@ namespace Tests
         {
             TitleTextEffect effect = Host.Start(new TitleTextEffect(), new PropertySet { ["MainText"] = "Title", ["SubText"] = "Subtitle" });
 
-            Assert.Single(Host.Run(effect, 0).Draws());
-            IList<DrawCall> draws = Host.Run(effect, 0.25).Draws();
+            ProcessVideoFrameContext hidden = Host.Run(effect, 0);
+            Assert.Equal(new[] { "Clear", "FillRectangle" }, hidden.Draws().Select(draw => draw.Name));
+            Assert.True(Host.Wraps(Brush(hidden.Draws()[1]).Image, hidden.InputFrame));
+            // After the clear: the frame, then the title and the subtitle.
+            IList<DrawCall> draws = Host.Run(effect, 0.25).Draws().Skip(1).ToList();
             Assert.Equal(19, draws.Count);
             // 1280x720 scales the layout by 2: a 60 margin, the title above the line at 720/1.9.
             Assert.All(draws.Skip(1).Take(9), draw => Assert.Contains("\"Title\"", draw.Args[0].ToString()));
@@ -231,8 +241,8 @@ namespace Tests
             Assert.Equal(new object[] { 60f, (float)(720 / 1.9), Color.FromArgb(127, 255, 255, 255) }, draws[18].Args.Skip(1));
             Assert.Equal(8, draws.Skip(1).Take(8).Select(draw => ((float)draw.Args[1], (float)draw.Args[2])).Distinct().Count());
             Assert.All(draws.Skip(1).Take(8).Concat(draws.Skip(10).Take(8)), draw => Assert.Equal(Color.FromArgb(127, 0, 0, 0), draw.Args[3]));
-            Assert.Equal(255, ((Color)Host.Run(effect, 1).Draws()[9].Args[3]).A);
-            Assert.Single(Host.Run(effect, 3).Draws());
+            Assert.Equal(255, ((Color)Host.Run(effect, 1).Draws()[10].Args[3]).A);
+            Assert.Equal(2, Host.Run(effect, 3).Draws().Count);
         }
 
         [Fact]

@@ -63,6 +63,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
         public void Close(MediaEffectClosedReason reason)
         {
             this.canvasDevice?.Dispose();
+            this.fadeBitmap?.Dispose();
         }
         public void SetProperties(IPropertySet configuration)
         {

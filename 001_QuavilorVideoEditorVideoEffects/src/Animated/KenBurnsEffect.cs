@@ -8,6 +8,7 @@ using Microsoft.Graphics.Canvas;
 using Windows.UI;
 using System.Numerics;
 using Microsoft.Graphics.Canvas.Effects;
+using Quavilor.LoggerService;
 using Quavilor.VideoEditor.Libraries.Services.Common;
 using Quavilor.VideoEditor.VideoEffectsAnimation;
 
@@ -69,6 +70,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
         public void Close(MediaEffectClosedReason reason)
         {
             this.canvasDevice?.Dispose();
+            this.transform2DEffect.Dispose();
         }
         public void DiscardQueuedFrames()
         {
@@ -102,7 +104,10 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
                     ds.DrawImage(transform2DEffect);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Logger.Log(string.Format("ken burns effect exception: {0}", ex.ToString()), Category.Exception, "ProcessFrame");
+            }
         }
 
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)

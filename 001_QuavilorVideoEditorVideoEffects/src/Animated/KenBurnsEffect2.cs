@@ -61,6 +61,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)
         {
             this.encodingProperties = encodingProperties;
+            canvasDevice?.Dispose();
             canvasDevice = Microsoft.Graphics.Canvas.CanvasDevice.CreateFromDirect3D11Device(device);
 
             if (properties != null)
@@ -115,7 +116,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
                     if (!float.IsNaN(scale))
                         scaleMatrix.Scale(scale);
 
-                    var effect = new Microsoft.Graphics.Canvas.Effects.Transform2DEffect()
+                    using var effect = new Microsoft.Graphics.Canvas.Effects.Transform2DEffect()
                     {
                         InterpolationMode = Microsoft.Graphics.Canvas.CanvasImageInterpolation.Linear,
                         TransformMatrix = translateMatrix * scaleMatrix,

@@ -49,6 +49,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)
         {
             this.encodingProperties = encodingProperties;
+            canvasDevice?.Dispose();
             canvasDevice = Microsoft.Graphics.Canvas.CanvasDevice.CreateFromDirect3D11Device(device);
 
             if (properties != null)

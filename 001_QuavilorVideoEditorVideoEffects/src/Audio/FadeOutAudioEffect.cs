@@ -82,7 +82,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Audio
 				bool fadeOutDurationReach = inputFrame.RelativeTime.HasValue && inputFrame.RelativeTime.Value.TotalSeconds >= Duration.TotalSeconds - 1.0d && inputFrame.RelativeTime.Value.TotalSeconds <= Duration.TotalSeconds;
 				// The gain is the seconds left, so it is constant within a frame and steps down
 				// from frame to frame. With a 10 s Duration, a frame at 9.25 s gets 0.75.
-				float decreaseRate = (float)(this.Duration.TotalSeconds - inputFrame.RelativeTime.Value.TotalSeconds);
+				float decreaseRate = (float)(this.Duration.TotalSeconds - inputFrame.RelativeTime.GetValueOrDefault().TotalSeconds);
 
 				for (int i = 0; i < floatInInput; ++i)
 				{

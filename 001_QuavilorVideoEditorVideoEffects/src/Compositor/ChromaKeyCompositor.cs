@@ -94,6 +94,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                 using CanvasRenderTarget output = CanvasRenderTarget.CreateFromDirect3D11Surface(canvasDevice, context.OutputFrame.Direct3DSurface);
                 using CanvasBitmap background = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, context.BackgroundFrame.Direct3DSurface);
                 using CanvasDrawingSession ds = output.CreateDrawingSession();
+                ds.DrawImage(background); // Draw background
                 foreach (IDirect3DSurface surfaceToOverlay in context.SurfacesToOverlay)
                 {
                     MediaOverlay overlay = context.GetOverlayForSurface(surfaceToOverlay);
@@ -106,9 +107,6 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                     scaleEffect.Source = overlayBitmap;
                     scaleEffect.Scale = overlayScale;
 
-                    // The background is drawn again for every overlay, so with several overlays
-                    // only the last one stays visible over it.
-                    ds.DrawImage(background); // Draw background
                     ds.DrawImage(chromaKeyEffect); // Draw overlay over background
                 }
             }

@@ -70,16 +70,19 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
         {
             try
             {
+                // set context target and draw background, then overlay
+                using CanvasRenderTarget output = CanvasRenderTarget.CreateFromDirect3D11Surface(canvasDevice, context.OutputFrame.Direct3DSurface);
+                using CanvasBitmap background = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, context.BackgroundFrame.Direct3DSurface);
+                using CanvasDrawingSession ds = output.CreateDrawingSession();
+                ds.DrawImage(background);
+
                 // When fading is off, there are no overlays, or the frame has no relative time,
-                // the output surface is left untouched.
+                // only the background is drawn.
                 if (!EnableFadeOut
                     || context.SurfacesToOverlay.Count == 0
                     || !context.OutputFrame.RelativeTime.HasValue)
                     return;
 
-                // set context target and draw overlay
-                using CanvasRenderTarget output = CanvasRenderTarget.CreateFromDirect3D11Surface(canvasDevice, context.OutputFrame.Direct3DSurface);
-                using CanvasDrawingSession ds = output.CreateDrawingSession();
                 foreach (IDirect3DSurface surfaceToOverlay in context.SurfacesToOverlay)
                 {
                     using CanvasBitmap overlayBitmap = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, surfaceToOverlay);
@@ -89,7 +92,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                     var transparency = GetRelativeTransparency(context.OutputFrame.RelativeTime.Value, overlay.Delay);
                     // The overlay is stretched from canvasRect into overlay.Position using the
                     // computed opacity.
-                    ds.DrawImage(overlayBitmap, canvasRect, overlay.Position, transparency);
+                    ds.DrawImage(overlayBitmap, overlay.Position, canvasRect, transparency);
                 }
             }
             catch (Exception error)

@@ -28,7 +28,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
 
         /// <summary>
         /// These matrices are fields but are reset to identity for each overlay, so nothing carries
-        /// over between surfaces except rotateFix, which is assigned only for rotated photos.
+        /// over between surfaces.
         /// </summary>
         private Matrix3x2 translate = Matrix3x2.Identity;
         private Matrix3x2 relocate = Matrix3x2.Identity;
@@ -83,6 +83,9 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                 using (CanvasRenderTarget canvasRenderTarget = CanvasRenderTarget.CreateFromDirect3D11Surface(canvasDevice, context.OutputFrame.Direct3DSurface))
                 using (CanvasBitmap backgroundFrameSurface = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, context.BackgroundFrame.Direct3DSurface))
                 using (CanvasDrawingSession ds = canvasRenderTarget.CreateDrawingSession())
+                {
+                    // Anything the transformed images do not cover stays black.
+                    ds.Clear(Windows.UI.Colors.Black);
                     foreach (var surface in context.SurfacesToOverlay)
                         using (CanvasBitmap sourceDirect3dSurface = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, surface))
                         {
@@ -129,6 +132,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                             preTranslate = Matrix3x2.Identity;
                             preScale = Matrix3x2.Identity;
                             preTranslateRotation = Matrix3x2.Identity;
+                            rotateFix = Matrix3x2.Identity;
 
                             if (rotateClipAngle)
                             {
@@ -269,14 +273,13 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                             // to origin, fit scale, move to fitRect, zoom, pan.
                             transform2DEffect.TransformMatrix = rotateFix * rotation * translate * scale * relocate * kenburnsScale * kenburnsTranslate;
 
-                            // Anything the transformed image does not cover stays black.
-                            ds.Clear(Windows.UI.Colors.Black);
                             ds.DrawImage(transform2DEffect);
                             // The background is drawn over the overlay's area with an opacity that
                             // falls by 2 per second after the overlay delay. For example, it is
                             // 0.5 at 0.25 s and 0 at 0.5 s.
                             ds.DrawImage(backgroundFrameSurface, overlay.Position, overlay.Position, (float)(1.0d - (context.OutputFrame.RelativeTime.Value - overlay.Delay).TotalSeconds * 2));
                         }
+                }
             }
             catch (Exception ex)
             {

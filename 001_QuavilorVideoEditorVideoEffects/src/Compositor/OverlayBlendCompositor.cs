@@ -73,6 +73,8 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                 using (CanvasRenderTarget canvasRenderTarget = CanvasRenderTarget.CreateFromDirect3D11Surface(canvasDevice, context.OutputFrame.Direct3DSurface))
                 using (CanvasBitmap backgroundFrameSurface = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, context.BackgroundFrame.Direct3DSurface))
                 using (CanvasDrawingSession ds = canvasRenderTarget.CreateDrawingSession())
+                {
+                    ds.DrawImage(backgroundFrameSurface);
                     foreach (var surface in context.SurfacesToOverlay)
                     {
                         var overlay = context.GetOverlayForSurface(surface);
@@ -87,11 +89,12 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                             // The background frame goes on top and the scaled overlay sits beneath
                             // it, fed in through scaleEffect.
                             blendEffect.Foreground = backgroundFrameSurface;
-                            // There is no Clear, and the blend is drawn at the origin, so each
-                            // overlay's result is drawn over the previous one.
-                            ds.DrawImage(blendEffect);
+                            // Only the scaled overlay's area of the blend, at the origin, is drawn
+                            // over the background, so earlier overlays stay outside that area.
+                            ds.DrawImage(blendEffect, 0, 0, new Rect(0, 0, overlay.Position.Width, overlay.Position.Height));
                         }
                     }
+                }
             }
             catch (Exception ex)
             {

@@ -58,14 +58,16 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
         {
             try
             {
-                // With no overlays or no relative time the output frame is returned without
-                // drawing.
+                using CanvasRenderTarget output = CanvasRenderTarget.CreateFromDirect3D11Surface(canvasDevice, context.OutputFrame.Direct3DSurface);
+                using CanvasBitmap background = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, context.BackgroundFrame.Direct3DSurface);
+                using CanvasDrawingSession ds = output.CreateDrawingSession();
+                ds.DrawImage(background);
+
+                // With no overlays or no relative time only the background is drawn.
                 if (context.SurfacesToOverlay.Count == 0
                     || !context.OutputFrame.RelativeTime.HasValue)
                     return;
 
-                using CanvasRenderTarget output = CanvasRenderTarget.CreateFromDirect3D11Surface(canvasDevice, context.OutputFrame.Direct3DSurface);
-                using CanvasDrawingSession ds = output.CreateDrawingSession();
                 foreach (IDirect3DSurface surfaceToOverlay in context.SurfacesToOverlay)
                 {
                     using CanvasBitmap overlayBitmap = CanvasBitmap.CreateFromDirect3D11Surface(canvasDevice, surfaceToOverlay);
@@ -73,7 +75,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
                     // Opacity falls with time since the overlay's delay, the mirror of the
                     // fade-out compositor.
                     var transparency = GetRelativeTransparency(context.OutputFrame.RelativeTime.Value, overlay.Delay);
-                    ds.DrawImage(overlayBitmap, canvasRect, overlay.Position, transparency);
+                    ds.DrawImage(overlayBitmap, overlay.Position, canvasRect, transparency);
                 }
             }
             catch (Exception error)

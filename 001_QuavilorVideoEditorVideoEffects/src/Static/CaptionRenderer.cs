@@ -145,8 +145,8 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                 // Both targets are padded by strokeWidth on every side, and the text is drawn
                 // offset by strokeWidth, so the stroke shader can widen glyph edges without
                 // clipping.
-                CanvasRenderTarget strokeTarget = new CanvasRenderTarget(ds, (float)canvasTextLayout.LayoutBounds.Width + strokeWidth * 2f, (float)canvasTextLayout.LayoutBounds.Height + strokeWidth * 2f);
-                CanvasRenderTarget canvasRenderTarget = new CanvasRenderTarget(ds, (float)canvasTextLayout.LayoutBounds.Width + strokeWidth * 2f, (float)canvasTextLayout.LayoutBounds.Height + strokeWidth * 2f);
+                using CanvasRenderTarget strokeTarget = new CanvasRenderTarget(ds, (float)canvasTextLayout.LayoutBounds.Width + strokeWidth * 2f, (float)canvasTextLayout.LayoutBounds.Height + strokeWidth * 2f);
+                using CanvasRenderTarget canvasRenderTarget = new CanvasRenderTarget(ds, (float)canvasTextLayout.LayoutBounds.Width + strokeWidth * 2f, (float)canvasTextLayout.LayoutBounds.Height + strokeWidth * 2f);
                 // strokeTarget holds the text in the stroke colour when stroked, in the text
                 // colour when only shadowed, and stays empty otherwise.
                 if (hasStroke) {
@@ -171,17 +171,17 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                 if (StrokeEffectBytes[num7] == null) {
                     StrokeEffectBytes[num7] = ReadAllBytes("Assets/Stroke" + strokeWidth + ".bin");
                 }
-                var strokeEffect = new PixelShaderEffect(StrokeEffectBytes[num7]);
+                using var strokeEffect = new PixelShaderEffect(StrokeEffectBytes[num7]);
                 strokeEffect.Source1 = strokeTarget;
-                ShadowEffect shadow = new ShadowEffect();
+                using ShadowEffect shadow = new ShadowEffect();
                 // A zero blur gives a hard-edged shadow, moved diagonally by shadowDistance.
                 shadow.BlurAmount = 0f;
                 shadow.ShadowColor = shadowColor;
                 ShadowEffect shadowEffect = shadow;
                 shadowEffect.Source = (hasStroke ? ((ICanvasImage)strokeEffect) : ((ICanvasImage)strokeTarget));
-                CompositeEffect compositeEffect = new CompositeEffect();
+                using CompositeEffect compositeEffect = new CompositeEffect();
                 IList<IGraphicsEffectSource> sources = compositeEffect.Sources;
-                Transform2DEffect transform2DEffect = new Transform2DEffect();
+                using Transform2DEffect transform2DEffect = new Transform2DEffect();
                 transform2DEffect.Source = shadowEffect;
                 transform2DEffect.TransformMatrix = System.Numerics.Matrix3x2.CreateTranslation(shadowDistance, shadowDistance);
                 sources.Add(transform2DEffect);
@@ -211,10 +211,15 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                     }
                     ds.DrawImage(strokeEffect, (float)textRect.X, (float)textRect.Y);
                 }
-                // The inner shadow image replaces the plain text. Shadow without stroke also
-                // replaces it, because the composite already holds the text in textColor.
+                // The inner shadow image replaces the plain text, over the shadow when there is no
+                // stroke to carry it. Shadow without stroke also replaces the text, because the
+                // composite already holds the text in textColor.
                 if (IsInnerShadow) {
+                    if (hasShadow && !hasStroke) {
+                        ds.DrawImage(compositeEffect2, (float)textRect.X, (float)textRect.Y);
+                    }
                     ds.DrawImage(pixelShaderEffect, (float)textRect.X, (float)textRect.Y);
+                    pixelShaderEffect.Dispose();
                 } else if (hasShadow && !hasStroke) {
                     ds.DrawImage(compositeEffect2, (float)textRect.X, (float)textRect.Y);
                 } else {

@@ -50,7 +50,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
 
         public bool IsReadOnly
         {
-            get { return true; }
+            get { return false; }
         }
         #endregion
 
@@ -113,12 +113,10 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             // ProcessFrame returns.
             surfaceRenderer.RenderAsync().AsTask().Wait();
 
-            inputSurface.Dispose();
-            outputSurface.Dispose();
             renderTarget.Dispose();
 
-            // Detaching the surfaces drops references to frames that were just disposed, so the
-            // next frame starts clean.
+            // Detaching the surfaces drops references to the pipeline's frames, so the next frame
+            // starts clean.
             this.surfaceImageSource.Direct3DSurface = null;
             this.surfaceRenderer.Direct3DSurface = null;
         }

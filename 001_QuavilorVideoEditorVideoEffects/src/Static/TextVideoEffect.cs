@@ -167,9 +167,9 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                     // when faded out but never blends by opacity.
                     if (textOpacity > 0.0f)
                     {
-                        var textLayout = new CanvasTextLayout(ds, this.text, this.canvasTextFormat, (float)textRect.Width, (float)textRect.Height);
+                        using var textLayout = new CanvasTextLayout(ds, this.text, this.canvasTextFormat, (float)textRect.Width, (float)textRect.Height);
 
-                        CanvasGeometry textGeometry = CanvasGeometry.CreateText(textLayout);
+                        using CanvasGeometry textGeometry = CanvasGeometry.CreateText(textLayout);
                         // The outline is drawn before the fill text, so the fill colour covers the
                         // inner half of the 1 pixel stroke.
                         ds.DrawGeometry(textGeometry, (float)textRect.X, (float)textRect.Y, outlineColor, 1.0f, this.stroke);

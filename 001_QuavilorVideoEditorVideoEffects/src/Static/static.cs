@@ -72,8 +72,9 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                 return;
             }
 
-            // The caption list, the device and the cache are all rebuilt here. ProcessFrame and
-            // Close depend on these fields.
+            // The caption list, the device and the cache are all rebuilt here, after the previous
+            // ones are released. ProcessFrame and Close depend on these fields.
+            Close(MediaEffectClosedReason.Done);
             captionDataList = new List<CaptionData>();
             canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
 
@@ -463,6 +464,9 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                 using (var drawingSession = rendertarget.CreateDrawingSession())
                 {
                     drawingSession.Clear(Windows.UI.Colors.Transparent);
+                    // The input frame is copied to the output through the image brush, so the
+                    // title is drawn over the video.
+                    drawingSession.FillRectangle(this.canvasRect, brush);
 
                     // No text layouts are created or drawn while the title is fully transparent.
                     if (textOpacity > 0)
