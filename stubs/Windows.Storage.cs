@@ -75,7 +75,7 @@ namespace Windows.Storage.Streams
         internal byte[] Bytes { get; }
     }
 
-    public interface IRandomAccessStream
+    public interface IRandomAccessStream : IDisposable
     {
     }
 
@@ -90,6 +90,11 @@ namespace Windows.Storage.Streams
         }
 
         internal Stream Stream { get; }
+
+        public void Dispose()
+        {
+            Stream.Dispose();
+        }
     }
 }
 

@@ -411,6 +411,8 @@ namespace Windows.UI.Xaml
         public double ActualHeight => LayoutRect.Height;
 
         public event SizeChangedEventHandler SizeChanged;
+        public event RoutedEventHandler Loaded;
+        public event RoutedEventHandler Unloaded;
 
         // Stand-in member: the host measures the element; InvalidateMeasure measures it again at once.
         public void Measure(Size availableSize)

@@ -104,6 +104,15 @@ namespace Tests
         }
 
         [Fact]
+        public async Task AFileThatCannotBeOpenedForTheSphericalViewFailsTheLoadForItsCaller()
+        {
+            StorageFile file = Mp4.File("gone.mp4");
+            System.IO.File.Delete(file.Path);
+
+            await Assert.ThrowsAsync<FormatException>(() => new CustomMediaElement2().SetSourceAsync(file, true).AsTask());
+        }
+
+        [Fact]
         public async Task AnAdaptiveStreamLoadsAsAVideoStream()
         {
             AdaptiveMediaSource stream = (await AdaptiveMediaSource.CreateFromUriAsync(new Uri("http://localhost/video.m3u8"))).MediaSource;
@@ -402,6 +411,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ScrubbingPausesThePlayerUntilTheSliderIsLetGoAndNeedsNoPlayer()
+        {
+            CustomMediaElement2 player = new CustomMediaElement2 { SourceToPlay = Mp4.File("scrub.mp4") };
+
+            Raise(TransportControls(player), "ProgressSliderManipulationStarted", null, null);
+            Assert.Equal(MediaElementState.Paused, player.MediaElement.CurrentState);
+            Raise(TransportControls(player), "ProgressSliderManipulationCompleted", null, null);
+            Assert.Equal(MediaElementState.Playing, player.MediaElement.CurrentState);
+
+            Raise(new CustomMediaTransportControls2(), "ProgressSliderManipulationStarted", null, null);
+            Raise(new CustomMediaTransportControls2(), "ProgressSliderManipulationCompleted", null, null);
+        }
+
+        [Fact]
         public void ARateSetElsewhereRestartsTheCycleAndPausingAtTheStartResetsIt()
         {
             CustomMediaElement2 player = new CustomMediaElement2 { SourceToPlay = Mp4.File("rate.mp4") };
@@ -582,6 +605,10 @@ namespace Tests
             Raise(pause, "OnUpdate", canvas, new CanvasAnimatedUpdateEventArgs());
             Assert.Equal(0.2f, pause.PausedAngleX);
             Assert.Equal(-20 + (float)Math.Log(20) * 0.04f, pause.PausedAngleY);
+            // Level already, with the view still easing up from below: it stays level.
+            pause.PausedAngleY = 0;
+            Raise(pause, "OnUpdate", canvas, new CanvasAnimatedUpdateEventArgs());
+            Assert.Equal(0, pause.PausedAngleY);
 
             pause.ResetState(false);
             Raise(pause, "OnUpdate", canvas, new CanvasAnimatedUpdateEventArgs());

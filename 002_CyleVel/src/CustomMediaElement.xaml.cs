@@ -108,6 +108,7 @@ namespace CyleVel
         private SphericalMetadata metadata;
         private bool hasSetupSpherical;
         private SemaphoreSlim setSourceSemaphore;
+        private IRandomAccessStream currentStream;
         private IPropertySet _effectConfiguration;
         private static readonly DependencyProperty IsThumbnailPreviewEnabledProperty = DependencyProperty.Register("IsThumbnailPreviewEnabled", typeof(bool), typeof(CustomMediaElement2), new PropertyMetadata(false, IsThumbnailPreviewEnabledPropertyChanged));
         public CustomMediaElement2()
@@ -130,7 +131,10 @@ namespace CyleVel
         {
             TimeSpan tempSavedPosition = savedPosition;
             Position = tempSavedPosition;
-            customME.Play();
+            if (AutoPlay)
+            {
+                customME.Play();
+            }
             if (LoadedVideoCommand != null && LoadedVideoCommand.CanExecute(null))
             {
                 LoadedVideoCommand.Execute(null);
@@ -551,7 +555,9 @@ namespace CyleVel
                 currentMediaComposition = null;
                 customTC.ResetPlaybackRate();
             }
-            return Dispatcher.RunAsync(CoreDispatcherPriority.Normal, async () =>
+            // The source is set on the UI thread; the action ends once it is set, with the error
+            // that stopped it, if any.
+            Func<Task> setSource = async () =>
             {
                 try
                 {
@@ -602,7 +608,9 @@ namespace CyleVel
 
                 await SetCustomMESourceAsync();
                 IsSourceLoaded = true;
-            });
+            };
+            Task settingSource = null;
+            return Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => settingSource = setSource()).AsTask().ContinueWith(dispatched => settingSource, TaskContinuationOptions.ExecuteSynchronously).Unwrap().AsAsyncAction();
         }
         #endregion
         #region DropPlay
@@ -871,6 +879,9 @@ namespace CyleVel
                     customTC.ThumbnailPreview.Initialize(this, stream);
                     customTC.ThumbnailPreview.IsThumbnailPreviewEnabled = IsThumbnailPreviewEnabled;
                 }
+                // The previous file's stream is closed once nothing plays or previews from it.
+                currentStream?.Dispose();
+                currentStream = stream;
             }
         }
 

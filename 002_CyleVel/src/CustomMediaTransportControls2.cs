@@ -247,6 +247,7 @@ namespace CyleVel
             ApplicationView view = ApplicationView.GetForCurrentView();
             // The icon and tooltip follow full-screen changes made by any means, not only by this
             // button.
+            view.VisibleBoundsChanged -= OnVisibleBoundsChanged;
             view.VisibleBoundsChanged += OnVisibleBoundsChanged;
 
             // If the screenshot button was set, add the tap event handler
@@ -326,7 +327,7 @@ namespace CyleVel
         /// <param name="e"></param>
         void ProgressSliderManipulationCompleted(object sender, ManipulationCompletedRoutedEventArgs e)
         {
-            customMediaElement.Play();
+            customMediaElement?.Play();
         }
 
         /// <summary>
@@ -336,7 +337,7 @@ namespace CyleVel
         /// <param name="e"></param>
         void ProgressSliderManipulationStarted(object sender, ManipulationStartedRoutedEventArgs e)
         {
-            customMediaElement.Pause();
+            customMediaElement?.Pause();
         }
  
 

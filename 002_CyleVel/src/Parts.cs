@@ -3,6 +3,7 @@ using CyleVel.Controls;
 using Windows.ApplicationModel.Resources;
 using Windows.Foundation.Collections;
 using Windows.Media;
+using Windows.UI.ViewManagement;
 using Windows.UI.Xaml;
 
 namespace CyleVel
@@ -47,12 +48,13 @@ namespace CyleVel
     {
         /// <summary>
         /// Stops following the pointer over the slider: the handlers that BindThumbnailPreview added on
-        /// entry and move come off, so the next bind adds them again.
+        /// entry, move and exit come off, so the next bind adds them again.
         /// </summary>
         private void UnbindEvents()
         {
             _sliderControl.PointerEntered -= sliderControl_PointerEntered;
             _sliderControl.PointerMoved -= sliderControl_PointerMoved;
+            _sliderControl.PointerExited -= sliderControl_PointerExited;
             IsAlreadyBound = false;
         }
     }
@@ -65,6 +67,9 @@ namespace CyleVel
             res = ResourceLoader.GetForCurrentView("CyleVel/Resources");
             // Fades the control panel out three seconds after the last pointer move.
             Timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
+            // The full-window button follows the window's bounds only while the controls are on a page.
+            Loaded += (sender, e) => { ApplicationView.GetForCurrentView().VisibleBoundsChanged -= OnVisibleBoundsChanged; ApplicationView.GetForCurrentView().VisibleBoundsChanged += OnVisibleBoundsChanged; };
+            Unloaded += (sender, e) => ApplicationView.GetForCurrentView().VisibleBoundsChanged -= OnVisibleBoundsChanged;
         }
 
         public Camera360TrackingControl Camera360Tracking { get; private set; }

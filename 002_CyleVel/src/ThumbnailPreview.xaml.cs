@@ -73,12 +73,13 @@ namespace CyleVel
             {
                 if (IsThumbnailPreviewEnabled)
                 {
-                    // Guards against subscribing enter and move twice when the setter is called
+                    // Guards against subscribing enter, move and exit twice when the setter is called
                     // repeatedly with true.
                     if (!IsAlreadyBound)
                     {
                         _sliderControl.PointerEntered += sliderControl_PointerEntered;
                         _sliderControl.PointerMoved += sliderControl_PointerMoved;
+                        _sliderControl.PointerExited += sliderControl_PointerExited;
                         IsAlreadyBound = true;
                     }
                 }
@@ -86,10 +87,6 @@ namespace CyleVel
                 {
                     UnbindEvents();
                 }
-
-                // Added on every call, including when disabling, so repeated calls stack more exit
-                // handlers.
-                _sliderControl.PointerExited += sliderControl_PointerExited;
             }
         }
 

@@ -116,10 +116,10 @@ namespace CyleVel.Controls
             // Each Update tick adds 0.2 degrees, so the speed follows the Win2D update rate, not
             // wall-clock time.
             PausedAngleX += AUTO_PLAY_X_SPEED;
-            // Log of |PausedAngleY| is negative below 1 and zero at 1, so the pull toward level
-            // slows as the angle grows and stops at 1 degree; Math.Max with double.Epsilon keeps
-            // Log away from zero, where it would be negative infinity.
-            var deltaYSpeed = ((float)Math.Log(Math.Max(Math.Abs(PausedAngleY), double.Epsilon)) * AUTO_PLAY_Y_SPEED);
+            // Log of |PausedAngleY| is zero at 1, so the pull toward level slows as the angle
+            // shrinks and stops within 1 degree; Math.Max with 1 keeps Log from going negative,
+            // which would push the angle away from level.
+            var deltaYSpeed = ((float)Math.Log(Math.Max(Math.Abs(PausedAngleY), 1)) * AUTO_PLAY_Y_SPEED);
             // The sign of cameraTarget.Y, not PausedAngleY, picks the direction; the clamp to 0
             // stops the vertical drift from overshooting the horizon.
             if (cameraTarget.Y < 0)
@@ -207,7 +207,10 @@ namespace CyleVel.Controls
             // The flag is set only while the bitmap is copied, so it matters only to a Draw that
             // runs on another thread during the copy.
             imageShouldBeCleared = true;
-            SetBitmap(CanvasBitmap.CreateFromSoftwareBitmap(CanvasDevice.GetSharedDevice(), softwareBitmap));
+            using (CanvasBitmap canvasBitmap = CanvasBitmap.CreateFromSoftwareBitmap(CanvasDevice.GetSharedDevice(), softwareBitmap))
+            {
+                SetBitmap(canvasBitmap);
+            }
             imageShouldBeCleared = false;
         }
         internal void SetBitmap(CanvasBitmap canvasBitmapFromPlayingVideo)
