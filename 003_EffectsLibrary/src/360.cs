@@ -113,6 +113,8 @@ namespace EffectsLibrary
         }
         public void ProcessFrame(ProcessVideoFrameContext context)
         {
+            // The previous frame's bitmap is released once the next frame takes its place.
+            inputBitmap?.Dispose();
             inputBitmap = CanvasBitmap.CreateFromDirect3D11Surface(_canvasDevice, context.InputFrame.Direct3DSurface);
             // Keeps the latest frame in the property set so code holding the configuration can
             // read it.
@@ -174,6 +176,7 @@ namespace EffectsLibrary
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)
         {
             _currentEncodingProperties = encodingProperties;
+            _canvasDevice?.Dispose();
             _canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
                     // Renderer is rebuilt with each new device, so it always uses the current
                     // CanvasDevice.
@@ -191,6 +194,7 @@ namespace EffectsLibrary
             _configuration = configuration;
             // Starts the eased spin at the target so the first frame does not pan in from 0.
             currentSpinX = SpinX;
+            currentSpinY = SpinY;
         }
         public bool IsReadOnly { get { return false; } }
 

@@ -83,6 +83,7 @@ namespace EffectsLibrary
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)
         {
             _currentEncodingProperties = encodingProperties;
+            _canvasDevice?.Dispose();
             _canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
             sphere = new MultiRenderer(_canvasDevice); // set up the 360 renderer
             _MySenderDevice = device;
