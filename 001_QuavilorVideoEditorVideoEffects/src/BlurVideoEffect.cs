@@ -62,6 +62,7 @@ namespace Quavilor.VideoEditor.VideoEffects
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, Windows.Graphics.DirectX.Direct3D11.IDirect3DDevice device)
         {
             this.encodingProperties = encodingProperties;
+            canvasDevice?.Dispose();
             canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
         }
 

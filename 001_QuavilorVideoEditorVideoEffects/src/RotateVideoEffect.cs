@@ -72,8 +72,9 @@ namespace Quavilor.VideoEditor.VideoEffects
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, Windows.Graphics.DirectX.Direct3D11.IDirect3DDevice device)
         {
             this.encodingProperties = encodingProperties;
-            // A new CanvasDevice is created on every call to SetEncodingProperties and only
-            // disposed in Close.
+            // A new CanvasDevice is created on every call to SetEncodingProperties; the previous
+            // one is disposed here and the last one in Close.
+            canvasDevice?.Dispose();
             canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
 
             // canvas - video size
@@ -104,9 +105,9 @@ namespace Quavilor.VideoEditor.VideoEffects
 
             Matrix3x2Extensions.Rotation(ref rotation, (float)Commons.DegreeToRadian(angle), center);
             Matrix3x2Extensions.Scale(ref scale, 1 / scaleRatio, center);
-            // At 180 degrees the frame keeps its orientation and needs no rescale; any other angle
-            // also applies the 1/scaleRatio scale about the canvas center.
-            transform = angle == 180 ? rotation : rotation * scale;
+            // At 0, 180 or 360 degrees the frame keeps its orientation and needs no rescale; any
+            // other angle also applies the 1/scaleRatio scale about the canvas center.
+            transform = angle % 180 == 0 ? rotation : rotation * scale;
         }
 
         /// <summary>

@@ -75,6 +75,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)
         {
             this.encodingProperties = encodingProperties;
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
 
             if (this.properties != null)

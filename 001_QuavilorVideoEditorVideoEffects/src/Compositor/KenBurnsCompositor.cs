@@ -56,6 +56,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
             // The device is created in SetEncodingProperties, so it is null if the effect closes
             // before that call.
             canvasDevice?.Dispose();
+            transform2DEffect.Dispose();
         }
 
         public void SetProperties(Windows.Foundation.Collections.IPropertySet configuration)
@@ -71,6 +72,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
             encodingProperties = backgroundProperties;
             // Wrapping the pipeline's Direct3D device lets the frame surfaces from the context be
             // used as Win2D bitmaps without copying them to another device.
+            canvasDevice?.Dispose();
             canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
             canvasRect.Width = encodingProperties.Width;
             canvasRect.Height = encodingProperties.Height;

@@ -45,6 +45,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Compositor
         public void SetEncodingProperties(VideoEncodingProperties backgroundProperties, IDirect3DDevice device)
         {
             encodingProperties = backgroundProperties;
+            canvasDevice?.Dispose();
             canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
 
             canvasRect = new Rect() { Width = encodingProperties.Width, Height = encodingProperties.Height };

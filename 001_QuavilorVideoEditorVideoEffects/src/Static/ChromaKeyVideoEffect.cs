@@ -125,6 +125,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
         {
             // A new CanvasDevice is created whenever the encoding or device changes, tied to the
             // Direct3D device the pipeline supplies.
+            this.canvasDevice?.Dispose();
             this.canvasDevice = Microsoft.Graphics.Canvas.CanvasDevice.CreateFromDirect3D11Device(device);
 
             // The image source and renderer are device-independent and kept across calls to

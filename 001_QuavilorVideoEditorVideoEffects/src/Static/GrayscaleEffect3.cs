@@ -72,6 +72,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             this.encodingProperties = encodingProperties;
             // The Win2D device wraps the Direct3D device the pipeline passes in, so bitmaps made
             // from frame surfaces belong to it. Close disposes it.
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
         }
         public void ProcessFrame(ProcessVideoFrameContext context)

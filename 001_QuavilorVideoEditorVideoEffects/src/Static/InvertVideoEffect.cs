@@ -53,6 +53,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             this.encodingProperties = encodingProperties;
             // The device must come from the pipeline's Direct3D device, because frame surfaces can
             // only be wrapped on that device.
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
         }
 

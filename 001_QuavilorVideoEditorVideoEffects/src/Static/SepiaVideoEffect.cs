@@ -59,6 +59,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             this.encodingProperties = encodingProperties;
             // The canvas device must belong to the Direct3D device the frames live on, so it is
             // created here.
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
         }
 

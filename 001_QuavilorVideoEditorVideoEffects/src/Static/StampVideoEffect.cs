@@ -60,6 +60,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             this.encodingProperties = encodingProperties;
             // The device is rebuilt from the pipeline's Direct3D device so that frame surfaces can
             // be wrapped on it.
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
         }
 

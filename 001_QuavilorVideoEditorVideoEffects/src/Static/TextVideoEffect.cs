@@ -70,6 +70,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)
         {
             this.encodingProperties = encodingProperties;
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
 
             // Configuration reaches this method only if SetProperties ran first; otherwise the

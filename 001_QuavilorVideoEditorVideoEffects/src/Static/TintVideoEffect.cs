@@ -54,6 +54,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             this.encodingProperties = encodingProperties;
             // Frames are wrapped on a device built from the pipeline's Direct3D device, so it must
             // be created here.
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
         }
 

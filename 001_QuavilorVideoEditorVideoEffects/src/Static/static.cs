@@ -364,6 +364,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
         {
             this.encodingProperties = encodingProperties;
 
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
 
             if (properties != null)
@@ -550,6 +551,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
         public void SetEncodingProperties(VideoEncodingProperties encodingProperties, IDirect3DDevice device)
         {
             this.encodingProperties = encodingProperties;
+            this.canvasDevice?.Dispose();
             this.canvasDevice = CanvasDevice.CreateFromDirect3D11Device(device);
         }
 
@@ -569,14 +571,14 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                         // The luminance of the input becomes the alpha channel. The slope and
                         // offset below then turn it into a light tint that is combined with the
                         // original frame.
-                        var blackAndWhiteEffect = new LuminanceToAlphaEffect()
+                        using var blackAndWhiteEffect = new LuminanceToAlphaEffect()
                         {
                             Source = inputBitmap,
                         };
 
                         // The colour channels are set to 1 by the offsets, and the alpha is
                         // doubled. Values above 1 are clamped.
-                        var adjustEffect = new LinearTransferEffect()
+                        using var adjustEffect = new LinearTransferEffect()
                         {
                             Source = blackAndWhiteEffect,
                             RedOffset = 1,
@@ -590,7 +592,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
 
                         // The adjusted layer and the input frame are combined arithmetically to
                         // produce the final tinted output.
-                        var finalEffect = new ArithmeticCompositeEffect
+                        using var finalEffect = new ArithmeticCompositeEffect
                         {
                             Source1 = adjustEffect,
                             Source2 = inputBitmap
