@@ -610,7 +610,8 @@ namespace CyleVel
                 IsSourceLoaded = true;
             };
             Task settingSource = null;
-            return Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => settingSource = setSource()).AsTask().ContinueWith(dispatched => settingSource, TaskContinuationOptions.ExecuteSynchronously).Unwrap().AsAsyncAction();
+            return Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => settingSource = setSource()).AsTask()
+                .ContinueWith(dispatched => settingSource, TaskContinuationOptions.ExecuteSynchronously).Unwrap().AsAsyncAction();
         }
         #endregion
         #region DropPlay

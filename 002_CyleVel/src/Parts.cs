@@ -68,7 +68,11 @@ namespace CyleVel
             // Fades the control panel out three seconds after the last pointer move.
             Timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(3) };
             // The full-window button follows the window's bounds only while the controls are on a page.
-            Loaded += (sender, e) => { ApplicationView.GetForCurrentView().VisibleBoundsChanged -= OnVisibleBoundsChanged; ApplicationView.GetForCurrentView().VisibleBoundsChanged += OnVisibleBoundsChanged; };
+            Loaded += (sender, e) =>
+            {
+                ApplicationView.GetForCurrentView().VisibleBoundsChanged -= OnVisibleBoundsChanged;
+                ApplicationView.GetForCurrentView().VisibleBoundsChanged += OnVisibleBoundsChanged;
+            };
             Unloaded += (sender, e) => ApplicationView.GetForCurrentView().VisibleBoundsChanged -= OnVisibleBoundsChanged;
         }
 
