@@ -39,8 +39,7 @@ namespace EffectsLibrary
             {
                 if (_configuration != null && _configuration.ContainsKey("Width"))
                 {
-                    float value = (float)_configuration["Width"];
-                    return value;
+                    return (float)_configuration["Width"];
                 }
                 else
                     return 0.0f;
@@ -54,8 +53,7 @@ namespace EffectsLibrary
             {
                 if (_configuration != null && _configuration.ContainsKey("Height"))
                 {
-                    float value = (float)_configuration["Height"];
-                    return value;
+                    return (float)_configuration["Height"];
                 }
                 else
                     return 0.0f;
@@ -128,7 +126,7 @@ namespace EffectsLibrary
                 );
             // Width and Height are read when encoding properties are set, so the configuration
             // must already hold them; if they are absent the aspect ratio is 0 divided by 0.
-            System.Numerics.Matrix4x4 projection = System.Numerics.Matrix4x4.CreatePerspectiveFieldOfView(1.0f, (float)Width / (float)Height, .1f, 10);
+            System.Numerics.Matrix4x4 projection = System.Numerics.Matrix4x4.CreatePerspectiveFieldOfView(1.0f, Width / Height, .1f, 10);
             // All four cameras share one projection.
             sphere.SetProjections(
                 projection,projection,projection,projection

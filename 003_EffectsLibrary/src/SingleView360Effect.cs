@@ -39,8 +39,7 @@ namespace EffectsLibrary
                 // SetProperties to have run first.
                 if (_configuration != null && _configuration.ContainsKey("SpinX"))
                 {
-                    float value = (float)_configuration["SpinX"];
-                    return value;
+                    return (float)_configuration["SpinX"];
                 }
                 else
                     return 0.0f;
@@ -53,8 +52,7 @@ namespace EffectsLibrary
             {
                 if (_configuration != null && _configuration.ContainsKey("SpinY"))
                 {
-                    float value = (float)_configuration["SpinY"];
-                    return value;
+                    return (float)_configuration["SpinY"];
                 }
                 else
                     return 0.0f;
@@ -73,8 +71,7 @@ namespace EffectsLibrary
             {
                 if (_configuration != null && _configuration.ContainsKey("Width"))
                 {
-                    float value = (float)_configuration["Width"];
-                    return value;
+                    return (float)_configuration["Width"];
                 }
                 else
                     return 0.0f;
@@ -88,8 +85,7 @@ namespace EffectsLibrary
             {
                 if (_configuration != null && _configuration.ContainsKey("Height"))
                 {
-                    float value = (float)_configuration["Height"];
-                    return value;
+                    return (float)_configuration["Height"];
                 }
                 else
                     return 0.0f;
@@ -103,8 +99,7 @@ namespace EffectsLibrary
             {
                 if (_configuration != null && _configuration.ContainsKey("ReturningFromPause"))
                 {
-                    PlaybackState value = (PlaybackState)_configuration["ReturningFromPause"];
-                    return value;
+                    return (PlaybackState)_configuration["ReturningFromPause"];
                 }
                 else
                     return PlaybackState.Playing;
@@ -127,7 +122,7 @@ namespace EffectsLibrary
                 switch (ReturningFromPause)
                 {
                     case PlaybackState.Playing:
-                        sphere.SetTexture((IDirect3DSurface)inputBitmap);
+                        sphere.SetTexture(inputBitmap);
                         // Moves a quarter of the remaining distance toward the target spin each
                         // frame, so a jump from 0 to 40 degrees gives 10, 17.5, 23.1 and so on,
                         // easing the pan.
@@ -137,7 +132,7 @@ namespace EffectsLibrary
                     case PlaybackState.PausedStageOne:
                         // Replaces the texture with an all-default-colour bitmap of Width by
                         // Height; if either is 0 the array is empty and the bitmap has zero size.
-                        sphere.SetTexture((IDirect3DSurface)CanvasBitmap.CreateFromColors(_canvasDevice, new Windows.UI.Color[(int)(Width * Height)], (int)Width, (int)Height));
+                        sphere.SetTexture(CanvasBitmap.CreateFromColors(_canvasDevice, new Windows.UI.Color[(int)(Width * Height)], (int)Width, (int)Height));
                         ReturningFromPause = PlaybackState.PausedStageTwo;
                         // Draws and returns early so the camera is not updated while paused.
                         sphere.Draw(ds);
@@ -149,11 +144,11 @@ namespace EffectsLibrary
                         sphere.Draw(ds);
                         return;
                     case PlaybackState.ReturningFromPause:
-                        sphere.SetTexture((IDirect3DSurface)inputBitmap);
+                        sphere.SetTexture(inputBitmap);
                         // On resume the spin jumps straight to the target instead of easing, so
                         // the view does not drift in after the pause.
-                        currentSpinX += (float)((SpinX - currentSpinX));
-                        currentSpinY += (float)((SpinY - currentSpinY));
+                        currentSpinX += SpinX - currentSpinX;
+                        currentSpinY += SpinY - currentSpinY;
                         ReturningFromPause = PlaybackState.Playing;
                         break;
                 }
@@ -167,7 +162,7 @@ namespace EffectsLibrary
                     sphere.SetView(System.Numerics.Matrix4x4.CreateLookAt(cameraPosition, cameraTarget, cameraUpVectorPosition));
                     // Aspect comes from the configured Width and Height; if Height is 0 the aspect
                     // ratio is not finite.
-                    sphere.SetProjection(System.Numerics.Matrix4x4.CreatePerspectiveFieldOfView(1.0f, (float)Width / (float)Height, .1f, 10));
+                    sphere.SetProjection(System.Numerics.Matrix4x4.CreatePerspectiveFieldOfView(1.0f, Width / Height, .1f, 10));
                     sphere.Draw(ds);
             }
         }
