@@ -123,12 +123,12 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
 
             this.animationContainer = new AnimatedPropertyCollection(kenBurnsProperties.StartTime);
 
-            float imageWidth = (float)kenBurnsProperties.ImageWidth;
-            float imageHeight = (float)kenBurnsProperties.ImageHeight;
+            float imageWidth = kenBurnsProperties.ImageWidth;
+            float imageHeight = kenBurnsProperties.ImageHeight;
             // A square image gives a ratio of exactly 1, so it is treated as not landscape.
             bool isLandscape = (imageWidth / imageHeight) > 1.0f;
 
-            Windows.Foundation.Rect projectDimension = new Windows.Foundation.Rect(0, 0, (double)currentEncodingProperties.Width, (double)currentEncodingProperties.Height);
+            Windows.Foundation.Rect projectDimension = new Windows.Foundation.Rect(0, 0, currentEncodingProperties.Width, currentEncodingProperties.Height);
             Windows.Foundation.Rect fitProjectDimension = Commons.FitRect(new Windows.Foundation.Rect(0, 0, imageWidth, imageHeight), projectDimension);
 
             // This is the factor that makes the fitted image cover the whole frame. If a 1000×1000
@@ -138,7 +138,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
             kenburnsCenterPoint = new Vector2((float)projectDimension.Width / 2, (float)projectDimension.Height / 2);
 
             float scaleFrom, xFrom, xTo, yFrom, yTo, scaleTo;
-            Commons.ComputeKenBurns(kenBurnsProperties.Upside, (float)kenburnsScale, (float)fitProjectDimension.Height, (float)currentEncodingProperties.Height, isLandscape,
+            Commons.ComputeKenBurns(kenBurnsProperties.Upside, kenburnsScale, (float)fitProjectDimension.Height, currentEncodingProperties.Height, isLandscape,
                 out xFrom, out yFrom, out xTo, out yTo, out scaleFrom, out scaleTo);
 
             // Scale, X and Y share one Duration and a linear easing, so the zoom and the pan stay

@@ -67,8 +67,8 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
             if (properties != null)
                 kenBurnsProperties.PropertySet = properties;
 
-            canvasRect.Width = (double)encodingProperties.Width;
-            canvasRect.Height = (double)encodingProperties.Height;
+            canvasRect.Width = encodingProperties.Width;
+            canvasRect.Height = encodingProperties.Height;
 
             // Scale animates from ScaleStart to ScaleFinal. The setter writes the eased value
             // straight into the field that ProcessFrame reads.

@@ -94,8 +94,8 @@ namespace Quavilor.VideoEditor.VideoEffects.Animated
 
             // Sets the fill size after the animation is set up. ProcessFrame then only moves the
             // rectangle's X and Y.
-            canvasRect.Width = (double)encodingProperties.Width;
-            canvasRect.Height = (double)encodingProperties.Height;
+            canvasRect.Width = encodingProperties.Width;
+            canvasRect.Height = encodingProperties.Height;
         }
 
         public void ProcessFrame(ProcessVideoFrameContext context)

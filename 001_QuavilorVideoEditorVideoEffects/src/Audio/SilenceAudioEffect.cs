@@ -24,12 +24,12 @@ namespace Quavilor.VideoEditor.VideoEffects.Audio
             supportedEncodingProperties = new List<AudioEncodingProperties>();
             // Mono 32-bit float PCM at 44.1 or 48 kHz only, because the buffer is read directly as
             // floats.
-            var encode = AudioEncodingProperties.CreatePcm(44100, 1, 32);
-            encode.Subtype = MediaEncodingSubtypes.Float;
-            var encode1 = AudioEncodingProperties.CreatePcm(48000, 1, 32);
-            encode1.Subtype = MediaEncodingSubtypes.Float;
-            supportedEncodingProperties.Add(encode);
-            supportedEncodingProperties.Add(encode1);
+            var encodingProperties44100 = AudioEncodingProperties.CreatePcm(44100, 1, 32);
+            encodingProperties44100.Subtype = MediaEncodingSubtypes.Float;
+            var encodingProperties48000 = AudioEncodingProperties.CreatePcm(48000, 1, 32);
+            encodingProperties48000.Subtype = MediaEncodingSubtypes.Float;
+            supportedEncodingProperties.Add(encodingProperties44100);
+            supportedEncodingProperties.Add(encodingProperties48000);
         }
         public IReadOnlyList<AudioEncodingProperties> SupportedEncodingProperties => supportedEncodingProperties;
 

@@ -68,9 +68,9 @@ namespace Quavilor.VideoEditor.VideoEffects.Audio {
             AudioFrame inputFrame = context.InputFrame;
             AudioFrame outputFrame = context.OutputFrame;
 
-            using (var fieldAudioBufferInput = inputFrame.LockBuffer(AudioBufferAccessMode.Read))
+            using (var audioBufferInput = inputFrame.LockBuffer(AudioBufferAccessMode.Read))
             using (var audioBufferOutput = outputFrame.LockBuffer(AudioBufferAccessMode.Write)) {
-                using (IMemoryBufferReference inputReference = fieldAudioBufferInput.CreateReference())
+                using (IMemoryBufferReference inputReference = audioBufferInput.CreateReference())
                 using (IMemoryBufferReference outputReference = audioBufferOutput.CreateReference()) {
                     byte* inputArray;
                     byte* outputArray;
@@ -78,11 +78,11 @@ namespace Quavilor.VideoEditor.VideoEffects.Audio {
                     ((IMemoryBufferByteAccess)inputReference).GetBuffer(out inputArray, out inputCapacity);
                     uint outputCapacity;
                     ((IMemoryBufferByteAccess)outputReference).GetBuffer(out outputArray, out outputCapacity);
-                    float* inputArrayS = (float*)inputArray;
-                    float* outputArrayS = (float*)outputArray;
+                    float* inputSamples = (float*)inputArray;
+                    float* outputSamples = (float*)outputArray;
                     // The byte length divided by 4 gives the float sample count. For example, 1920
                     // bytes make 480 samples. The output buffer is indexed with this same count.
-                    int sampleCount = (int)fieldAudioBufferInput.Length / 4;
+                    int sampleCount = (int)audioBufferInput.Length / 4;
                     // The fade window is the last second of Duration, inclusive at both ends.
                     // Frames without a RelativeTime are never faded.
                     bool isFadeOut = inputFrame.RelativeTime.HasValue && inputFrame.RelativeTime.Value.TotalSeconds >= volumeEffectProperties.Duration.TotalSeconds - 1 && inputFrame.RelativeTime.Value.TotalSeconds <= volumeEffectProperties.Duration.TotalSeconds;
@@ -92,9 +92,9 @@ namespace Quavilor.VideoEditor.VideoEffects.Audio {
                     float fadeOutVolume = isFadeOut ? (float)(this.volumeEffectProperties.Duration.TotalSeconds - inputFrame.RelativeTime.Value.TotalSeconds) : 1f;
                     for (int i = 0; i < sampleCount; i++) {
                         if (isFadeOut) {
-                            outputArrayS[i] = inputArrayS[i] * fadeOutVolume * volumeEffectProperties.Volume;
+                            outputSamples[i] = inputSamples[i] * fadeOutVolume * volumeEffectProperties.Volume;
                         } else {
-                            outputArrayS[i] = inputArrayS[i] * volumeEffectProperties.Volume;
+                            outputSamples[i] = inputSamples[i] * volumeEffectProperties.Volume;
                         }
                     }
                 }

@@ -7,7 +7,6 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
     using System.Collections.Generic;
     using System.Linq;
     using System.Numerics;
-    using System.Runtime.InteropServices;
     using System.Runtime.InteropServices.WindowsRuntime;
     using System.Threading.Tasks;
     using Windows.Foundation;
@@ -45,7 +44,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
         /// Blocks the calling thread until the packaged file is loaded. The path is relative to the
         /// app package root.
         /// </summary>
-        public static byte[] ReadAllBytes([In] string filename) {
+        public static byte[] ReadAllBytes(string filename) {
             Task<StorageFile> fileTask = Windows.Storage.StorageFile.GetFileFromApplicationUriAsync(new Uri("ms-appx:///" + filename)).AsTask();
             fileTask.Wait();
             Task<IBuffer> task = Windows.Storage.FileIO.ReadBufferAsync(fileTask.Result).AsTask();
@@ -53,21 +52,21 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
             return task.Result.ToArray();
         }
 
-        public static float DegreesToRadians([In] float angle) {
+        public static float DegreesToRadians(float angle) {
             return angle * (float)Math.PI / 180f;
         }
 
         /// <summary>
         /// Final-render entry point: not a preview, at scale 1.
         /// </summary>
-        public static void DrawCanvas([In] CanvasDrawingSession ds, [In] string text, [In] CanvasTextFormat canvasTextFormat, [In] Rect textRect, [In] Color textColor, [In] Rect bgRect, [In] bool hasBackground, [In] Color fillColor, [In] bool hasStroke, [In] Color strokeColor, [In] float strokeWidth, [In] bool hasUnderline, [In] bool hasStrikethrough, [In] bool hasShadow, [In] bool IsInnerShadow, [In] bool hasMultipleColor, [In] Color shadowColor, [In] float shadowDistance, [In] int baloonStyle, [In] Color baloonColor) {
-            DrawCanvas(ds, text, canvasTextFormat, textRect, textColor, bgRect, hasBackground, fillColor, hasStroke, strokeColor, strokeWidth, hasUnderline, hasStrikethrough, hasShadow, IsInnerShadow, hasMultipleColor, shadowColor, shadowDistance, baloonStyle, baloonColor, isPreview: false, 1.0);
+        public static void DrawCanvas(CanvasDrawingSession ds, string text, CanvasTextFormat canvasTextFormat, Rect textRect, Color textColor, Rect bgRect, bool hasBackground, Color fillColor, bool hasStroke, Color strokeColor, float strokeWidth, bool hasUnderline, bool hasStrikethrough, bool hasShadow, bool isInnerShadow, bool hasMultipleColor, Color shadowColor, float shadowDistance, int baloonStyle, Color baloonColor) {
+            DrawCanvas(ds, text, canvasTextFormat, textRect, textColor, bgRect, hasBackground, fillColor, hasStroke, strokeColor, strokeWidth, hasUnderline, hasStrikethrough, hasShadow, isInnerShadow, hasMultipleColor, shadowColor, shadowDistance, baloonStyle, baloonColor, isPreview: false, 1.0);
         }
 
-        public static void DrawCanvas([In] CanvasDrawingSession ds, [In] string text, [In] CanvasTextFormat canvasTextFormat, [In] Rect textRect, [In] Color textColor, [In] Rect bgRect, [In] bool hasBackground, [In] Color fillColor, [In] bool hasStroke, [In] Color strokeColor, [In] float strokeWidth, [In] bool hasUnderline, [In] bool hasStrikethrough, [In] bool hasShadow, [In] bool IsInnerShadow, [In] bool hasMultipleColor, [In] Color shadowColor, [In] float shadowDistance, [In] int baloonStyle, [In] Color baloonColor, [In] bool isPreview, [In] double scale) {
-            // Rounds and clamps the width to 1..5, so num7 stays in 0..4 and one of Stroke1.bin to
-            // Stroke5.bin is chosen. For example, 0.3 becomes 1 and 7.6 becomes 5. Math.Round
-            // rounds halves to even, so 2.5 becomes 2.
+        public static void DrawCanvas(CanvasDrawingSession ds, string text, CanvasTextFormat canvasTextFormat, Rect textRect, Color textColor, Rect bgRect, bool hasBackground, Color fillColor, bool hasStroke, Color strokeColor, float strokeWidth, bool hasUnderline, bool hasStrikethrough, bool hasShadow, bool isInnerShadow, bool hasMultipleColor, Color shadowColor, float shadowDistance, int baloonStyle, Color baloonColor, bool isPreview, double scale) {
+            // Rounds and clamps the width to 1..5, so strokeIndex stays in 0..4 and one of
+            // Stroke1.bin to Stroke5.bin is chosen. For example, 0.3 becomes 1 and 7.6 becomes 5.
+            // Math.Round rounds halves to even, so 2.5 becomes 2.
             strokeWidth = (float)Math.Max(Math.Min(Math.Round(strokeWidth), 5.0), 1.0);
             // Insets the text by 10 px per side, scaled. The width is floored at zero so the
             // layout never gets a negative width.
@@ -80,33 +79,32 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                 if (hasBackground) {
                     // The final background sits 10 px below bgRect. The preview background instead
                     // hugs the measured text with a few pixels of padding.
-                    Rect rect2 = new Rect(rect.X, rect.Y + 10.0, rect.Width, rect.Height);
+                    Rect backgroundRect = new Rect(rect.X, rect.Y + 10.0, rect.Width, rect.Height);
                     if (isPreview) {
-                        rect2 = new Rect(textRect.X - 2.0, textRect.Y, canvasTextLayout.LayoutBounds.Width + 6.0, canvasTextLayout.LayoutBounds.Height + 6.0);
+                        backgroundRect = new Rect(textRect.X - 2.0, textRect.Y, canvasTextLayout.LayoutBounds.Width + 6.0, canvasTextLayout.LayoutBounds.Height + 6.0);
                     }
-                    ds.FillRectangle(rect2, fillColor);
+                    ds.FillRectangle(backgroundRect, fillColor);
                 }
                 // Grows the height only after the background is filled, so the balloon ends up 10
                 // px taller than the background.
                 rect.Height = rect.Height + 10.0;
                 switch ((BaloonStyle)baloonStyle) {
                     case BaloonStyle.Basic: {
-                        // num and num2 are the horizontal and vertical corner radii, num3 is half
-                        // the tail width, and num4 is the tail height. At scale 2 these are 30,
-                        // 20, 10 and 20.
-                        float num = (float)Math.Round(15.0 * scale);
-                        float num2 = (float)Math.Round(10.0 * scale);
-                        float num3 = (float)Math.Round(5.0 * scale);
-                        float num4 = (float)Math.Round(10.0 * scale);
+                        // At scale 2 the corner radii are 30 across and 20 down, half the tail
+                        // width is 10 and the tail height 20.
+                        float cornerRadiusX = (float)Math.Round(15.0 * scale);
+                        float cornerRadiusY = (float)Math.Round(10.0 * scale);
+                        float tailHalfWidth = (float)Math.Round(5.0 * scale);
+                        float tailHeight = (float)Math.Round(10.0 * scale);
                         using (CanvasPathBuilder userPath = new CanvasPathBuilder(ds)) {
-                            userPath.BeginFigure(new Vector2((float)rect.X, (float)rect.Y + num2));
-                            userPath.AddArc(new Vector2((float)rect.X + num, (float)rect.Y + num2), num, num2, DegreesToRadians(180f), DegreesToRadians(90f));
-                            userPath.AddArc(new Vector2((float)rect.X + (float)rect.Width - num, (float)rect.Y + num2), num, num2, DegreesToRadians(270f), DegreesToRadians(90f));
-                            userPath.AddArc(new Vector2((float)rect.X + (float)rect.Width - num, (float)rect.Y + (float)rect.Height - num2), num, num2, DegreesToRadians(0f), DegreesToRadians(90f));
-                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width / 2f + num3, (float)rect.Y + (float)rect.Height));
-                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width / 2f, (float)rect.Y + (float)rect.Height + num4));
-                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width / 2f - num3, (float)rect.Y + (float)rect.Height));
-                            userPath.AddArc(new Vector2((float)rect.X + num, (float)rect.Y + (float)rect.Height - num2), num, num2, DegreesToRadians(90f), DegreesToRadians(90f));
+                            userPath.BeginFigure(new Vector2((float)rect.X, (float)rect.Y + cornerRadiusY));
+                            userPath.AddArc(new Vector2((float)rect.X + cornerRadiusX, (float)rect.Y + cornerRadiusY), cornerRadiusX, cornerRadiusY, DegreesToRadians(180f), DegreesToRadians(90f));
+                            userPath.AddArc(new Vector2((float)rect.X + (float)rect.Width - cornerRadiusX, (float)rect.Y + cornerRadiusY), cornerRadiusX, cornerRadiusY, DegreesToRadians(270f), DegreesToRadians(90f));
+                            userPath.AddArc(new Vector2((float)rect.X + (float)rect.Width - cornerRadiusX, (float)rect.Y + (float)rect.Height - cornerRadiusY), cornerRadiusX, cornerRadiusY, DegreesToRadians(0f), DegreesToRadians(90f));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width / 2f + tailHalfWidth, (float)rect.Y + (float)rect.Height));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width / 2f, (float)rect.Y + (float)rect.Height + tailHeight));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width / 2f - tailHalfWidth, (float)rect.Y + (float)rect.Height));
+                            userPath.AddArc(new Vector2((float)rect.X + cornerRadiusX, (float)rect.Y + (float)rect.Height - cornerRadiusY), cornerRadiusX, cornerRadiusY, DegreesToRadians(90f), DegreesToRadians(90f));
                             userPath.EndFigure(CanvasFigureLoop.Closed);
                             using (CanvasGeometry canvasGeometry = CanvasGeometry.CreatePath(userPath)) {
                                 ds.FillGeometry(canvasGeometry, baloonColor);
@@ -118,19 +116,19 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                     // The square balloon is only outlined in white, inset by 1 px. Its tail stays
                     // 20 px from the right edge at any scale, while the tail size scales.
                     case BaloonStyle.Square: {
-                        float num5 = (float)Math.Round(10.0 * scale);
-                        float num6 = (float)Math.Round(10.0 * scale);
-                        using (CanvasPathBuilder userPath2 = new CanvasPathBuilder(ds)) {
-                            userPath2.BeginFigure(new Vector2((float)rect.X + 1f, (float)rect.Y + 1f));
-                            userPath2.AddLine(new Vector2((float)rect.X + (float)rect.Width - 1f, (float)rect.Y + 1f));
-                            userPath2.AddLine(new Vector2((float)rect.X + (float)rect.Width - 1f, (float)rect.Y + (float)rect.Height));
-                            userPath2.AddLine(new Vector2((float)rect.X + (float)rect.Width - 20f, (float)rect.Y + (float)rect.Height));
-                            userPath2.AddLine(new Vector2((float)rect.X + (float)rect.Width - 20f, (float)rect.Y + (float)rect.Height + num6));
-                            userPath2.AddLine(new Vector2((float)rect.X + (float)rect.Width - 20f - num5, (float)rect.Y + (float)rect.Height));
-                            userPath2.AddLine(new Vector2((float)rect.X + 1f, (float)rect.Y + (float)rect.Height));
-                            userPath2.EndFigure(CanvasFigureLoop.Closed);
-                            using (CanvasGeometry canvasGeometry2 = CanvasGeometry.CreatePath(userPath2)) {
-                                ds.DrawGeometry(canvasGeometry2, Colors.White);
+                        float tailWidth = (float)Math.Round(10.0 * scale);
+                        float tailHeight = (float)Math.Round(10.0 * scale);
+                        using (CanvasPathBuilder userPath = new CanvasPathBuilder(ds)) {
+                            userPath.BeginFigure(new Vector2((float)rect.X + 1f, (float)rect.Y + 1f));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width - 1f, (float)rect.Y + 1f));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width - 1f, (float)rect.Y + (float)rect.Height));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width - 20f, (float)rect.Y + (float)rect.Height));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width - 20f, (float)rect.Y + (float)rect.Height + tailHeight));
+                            userPath.AddLine(new Vector2((float)rect.X + (float)rect.Width - 20f - tailWidth, (float)rect.Y + (float)rect.Height));
+                            userPath.AddLine(new Vector2((float)rect.X + 1f, (float)rect.Y + (float)rect.Height));
+                            userPath.EndFigure(CanvasFigureLoop.Closed);
+                            using (CanvasGeometry canvasGeometry = CanvasGeometry.CreatePath(userPath)) {
+                                ds.DrawGeometry(canvasGeometry, Colors.White);
                             }
                         }
 
@@ -155,39 +153,36 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                         cds.DrawTextLayout(canvasTextLayout, new Vector2((float)canvasTextLayout.LayoutBounds.X + strokeWidth, (float)canvasTextLayout.LayoutBounds.Y + strokeWidth), strokeColor);
                     }
                 } else if (hasShadow) {
-                    using (CanvasDrawingSession cds2 = strokeTarget.CreateDrawingSession()) {
-                        cds2.Clear(Colors.Transparent);
-                        cds2.DrawTextLayout(canvasTextLayout, new Vector2((float)canvasTextLayout.LayoutBounds.X + strokeWidth, (float)canvasTextLayout.LayoutBounds.Y + strokeWidth), textColor);
+                    using (CanvasDrawingSession cds = strokeTarget.CreateDrawingSession()) {
+                        cds.Clear(Colors.Transparent);
+                        cds.DrawTextLayout(canvasTextLayout, new Vector2((float)canvasTextLayout.LayoutBounds.X + strokeWidth, (float)canvasTextLayout.LayoutBounds.Y + strokeWidth), textColor);
                     }
                 }
-                if (IsInnerShadow) {
-                    using (CanvasDrawingSession cds3 = canvasRenderTarget.CreateDrawingSession()) {
-                        cds3.Clear(Colors.Transparent);
-                        cds3.DrawTextLayout(canvasTextLayout, new Vector2((float)canvasTextLayout.LayoutBounds.X + strokeWidth, (float)canvasTextLayout.LayoutBounds.Y + strokeWidth), textColor);
+                if (isInnerShadow) {
+                    using (CanvasDrawingSession cds = canvasRenderTarget.CreateDrawingSession()) {
+                        cds.Clear(Colors.Transparent);
+                        cds.DrawTextLayout(canvasTextLayout, new Vector2((float)canvasTextLayout.LayoutBounds.X + strokeWidth, (float)canvasTextLayout.LayoutBounds.Y + strokeWidth), textColor);
                     }
                 }
                 // The stroke shader is loaded even when no stroke is drawn.
-                int num7 = (int)strokeWidth - 1;
-                if (StrokeEffectBytes[num7] == null) {
-                    StrokeEffectBytes[num7] = ReadAllBytes("Assets/Stroke" + strokeWidth + ".bin");
+                int strokeIndex = (int)strokeWidth - 1;
+                if (StrokeEffectBytes[strokeIndex] == null) {
+                    StrokeEffectBytes[strokeIndex] = ReadAllBytes("Assets/Stroke" + strokeWidth + ".bin");
                 }
-                using var strokeEffect = new PixelShaderEffect(StrokeEffectBytes[num7]);
+                using var strokeEffect = new PixelShaderEffect(StrokeEffectBytes[strokeIndex]);
                 strokeEffect.Source1 = strokeTarget;
                 using ShadowEffect shadow = new ShadowEffect();
                 // A zero blur gives a hard-edged shadow, moved diagonally by shadowDistance.
                 shadow.BlurAmount = 0f;
                 shadow.ShadowColor = shadowColor;
-                ShadowEffect shadowEffect = shadow;
-                shadowEffect.Source = (hasStroke ? ((ICanvasImage)strokeEffect) : ((ICanvasImage)strokeTarget));
+                shadow.Source = (hasStroke ? ((ICanvasImage)strokeEffect) : ((ICanvasImage)strokeTarget));
                 using CompositeEffect compositeEffect = new CompositeEffect();
-                IList<IGraphicsEffectSource> sources = compositeEffect.Sources;
                 using Transform2DEffect transform2DEffect = new Transform2DEffect();
-                transform2DEffect.Source = shadowEffect;
+                transform2DEffect.Source = shadow;
                 transform2DEffect.TransformMatrix = System.Numerics.Matrix3x2.CreateTranslation(shadowDistance, shadowDistance);
-                sources.Add(transform2DEffect);
+                compositeEffect.Sources.Add(transform2DEffect);
                 // Added second, so strokeTarget is composited on top of the shadow.
                 compositeEffect.Sources.Add(strokeTarget);
-                CompositeEffect compositeEffect2 = compositeEffect;
                 // Colours are applied after the render targets are drawn, so they reach only the
                 // final plain-text draw. They cycle every 8 UTF-16 chars, matching SetColor's
                 // indices.
@@ -197,7 +192,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                     }
                 }
                 PixelShaderEffect pixelShaderEffect = null;
-                if (IsInnerShadow) {
+                if (isInnerShadow) {
                     if (innershadowEffectBytes == null) {
                         innershadowEffectBytes = ReadAllBytes("Assets/InnerShadow.bin");
                     }
@@ -207,21 +202,21 @@ namespace Quavilor.VideoEditor.VideoEffects.Static {
                 // Layering is shadow first, then stroke, then the text or inner shadow on top.
                 if (hasStroke) {
                     if (hasShadow) {
-                        ds.DrawImage(compositeEffect2, (float)textRect.X, (float)textRect.Y);
+                        ds.DrawImage(compositeEffect, (float)textRect.X, (float)textRect.Y);
                     }
                     ds.DrawImage(strokeEffect, (float)textRect.X, (float)textRect.Y);
                 }
                 // The inner shadow image replaces the plain text, over the shadow when there is no
                 // stroke to carry it. Shadow without stroke also replaces the text, because the
                 // composite already holds the text in textColor.
-                if (IsInnerShadow) {
+                if (isInnerShadow) {
                     if (hasShadow && !hasStroke) {
-                        ds.DrawImage(compositeEffect2, (float)textRect.X, (float)textRect.Y);
+                        ds.DrawImage(compositeEffect, (float)textRect.X, (float)textRect.Y);
                     }
                     ds.DrawImage(pixelShaderEffect, (float)textRect.X, (float)textRect.Y);
                     pixelShaderEffect.Dispose();
                 } else if (hasShadow && !hasStroke) {
-                    ds.DrawImage(compositeEffect2, (float)textRect.X, (float)textRect.Y);
+                    ds.DrawImage(compositeEffect, (float)textRect.X, (float)textRect.Y);
                 } else {
                     // Offset by strokeWidth so the text lines up with the padded render targets
                     // drawn at the same origin.

@@ -81,7 +81,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             CaptionEffectPropertiesCollection captionEffectPropertiesCollectionBO = new CaptionEffectPropertiesCollection();
             ((IEffectProperties)captionEffectPropertiesCollectionBO).PropertySet = properties;
 
-            canvasRect = new Rect(0, 0, (double)encodingProperties.Width, (double)encodingProperties.Height);
+            canvasRect = new Rect(0, 0, encodingProperties.Width, encodingProperties.Height);
 
             foreach (CaptionEffectProperties captionEffectProperties in captionEffectPropertiesCollectionBO.Collection)
             {
@@ -119,7 +119,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                 data.canvasTextFormat = new CanvasTextFormat()
                 {
                     FontFamily = captionEffectProperties.FontFamily,
-                    FontSize = (float)captionEffectProperties.FontSize * (float)encodingScale,
+                    FontSize = captionEffectProperties.FontSize * (float)encodingScale,
                     FontWeight = captionEffectProperties.FontWeight,
                     FontStyle = captionEffectProperties.FontStyle,
                     WordWrapping = CanvasWordWrapping.Wrap,
@@ -152,7 +152,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                 var fade = TimeSpan.FromSeconds(0.5);
                 var show = TimeSpan.FromSeconds(2);
 
-                var keyframe = TimeSpan.FromSeconds(0);
+                var keyframe = TimeSpan.Zero;
 
                 // Keyframe times are offsets counted from clipStart. For example, with a delay of
                 // 1 s the keys are 0→0, 1→0, 1.5→255, 3.5→255 and 4→0, giving a 0.5 s fade in, a 2
@@ -414,7 +414,7 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             subText = effectProperties.SubText;
             // The subtitle font is fixed. Only its size comes from the properties.
             subTextFormat.FontFamily = "Segoe UI";
-            subTextFormat.FontSize = (float)(effectProperties.SubFontSize * encodingScale);
+            subTextFormat.FontSize = effectProperties.SubFontSize * encodingScale;
             subTextFormat.WordWrapping = CanvasWordWrapping.Wrap;
             subTextFormat.HorizontalAlignment = CanvasHorizontalAlignment.Center;
             subTextFormat.VerticalAlignment = CanvasVerticalAlignment.Top;
@@ -443,9 +443,9 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
             // in increasing order for the keys to make sense.
             anim.AddKeyFrame(effectProperties.Start, 0);
             anim.AddKeyFrame(effectProperties.TextShow, 0);
-            anim.AddKeyFrame(effectProperties.TextShow + effectProperties.TextFadeDuration, (float)255);
+            anim.AddKeyFrame(effectProperties.TextShow + effectProperties.TextFadeDuration, 255);
 
-            anim.AddKeyFrame(effectProperties.TextHide, (float)255);
+            anim.AddKeyFrame(effectProperties.TextHide, 255);
             anim.AddKeyFrame(effectProperties.TextHide + effectProperties.TextFadeDuration, 0);
 
             anim.AddKeyFrame(effectProperties.Duration, 0);
@@ -474,43 +474,43 @@ namespace Quavilor.VideoEditor.VideoEffects.Static
                     {
                         // The fill and the outline share the same animated alpha, so they fade
                         // together.
-                        Windows.UI.Color c = Windows.UI.Color.FromArgb((byte)textOpacity, textColor.R, textColor.G, textColor.B);
-                        Windows.UI.Color c_1 = Windows.UI.Color.FromArgb((byte)textOpacity, outlineColor.R, outlineColor.G, outlineColor.B);
+                        Windows.UI.Color fadedTextColor = Windows.UI.Color.FromArgb((byte)textOpacity, textColor.R, textColor.G, textColor.B);
+                        Windows.UI.Color fadedOutlineColor = Windows.UI.Color.FromArgb((byte)textOpacity, outlineColor.R, outlineColor.G, outlineColor.B);
 
-                        using (var mainText = new CanvasTextLayout(drawingSession, this.mainText, mainTextFormat, (float)mainTextRect.Width, (float)mainTextRect.Height))
+                        using (var mainTextLayout = new CanvasTextLayout(drawingSession, this.mainText, mainTextFormat, (float)mainTextRect.Width, (float)mainTextRect.Height))
                         {
                             // The outline is made by drawing the layout in the outline colour at
                             // the eight one-pixel offsets. The fill is drawn last so it sits on
                             // top. Drawing the fill first would hide it under the outline.
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X - 1, (float)this.mainTextRect.Y - 1, c_1);
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X + 1, (float)this.mainTextRect.Y + 1, c_1);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X - 1, (float)this.mainTextRect.Y - 1, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X + 1, (float)this.mainTextRect.Y + 1, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X + 1, (float)this.mainTextRect.Y - 1, c_1);
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X - 1, (float)this.mainTextRect.Y + 1, c_1);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X + 1, (float)this.mainTextRect.Y - 1, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X - 1, (float)this.mainTextRect.Y + 1, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X, (float)this.mainTextRect.Y - 1, c_1);
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X, (float)this.mainTextRect.Y + 1, c_1);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X, (float)this.mainTextRect.Y - 1, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X, (float)this.mainTextRect.Y + 1, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X + 1, (float)this.mainTextRect.Y, c_1);
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X - 1, (float)this.mainTextRect.Y, c_1);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X + 1, (float)this.mainTextRect.Y, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X - 1, (float)this.mainTextRect.Y, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(mainText, (float)this.mainTextRect.X, (float)this.mainTextRect.Y, c);
+                            drawingSession.DrawTextLayout(mainTextLayout, (float)this.mainTextRect.X, (float)this.mainTextRect.Y, fadedTextColor);
                         }
-                        using (var subText = new CanvasTextLayout(drawingSession, this.subText, subTextFormat, (float)subTextRect.Width, (float)subTextRect.Height))
+                        using (var subTextLayout = new CanvasTextLayout(drawingSession, this.subText, subTextFormat, (float)subTextRect.Width, (float)subTextRect.Height))
                         {
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X, (float)this.subTextRect.Y + 1, c_1);
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X, (float)this.subTextRect.Y - 1, c_1);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X, (float)this.subTextRect.Y + 1, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X, (float)this.subTextRect.Y - 1, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X + 1, (float)this.subTextRect.Y, c_1);
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X - 1, (float)this.subTextRect.Y, c_1);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X + 1, (float)this.subTextRect.Y, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X - 1, (float)this.subTextRect.Y, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X + 1, (float)this.subTextRect.Y + 1, c_1);
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X - 1, (float)this.subTextRect.Y - 1, c_1);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X + 1, (float)this.subTextRect.Y + 1, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X - 1, (float)this.subTextRect.Y - 1, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X + 1, (float)this.subTextRect.Y - 1, c_1);
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X - 1, (float)this.subTextRect.Y + 1, c_1);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X + 1, (float)this.subTextRect.Y - 1, fadedOutlineColor);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X - 1, (float)this.subTextRect.Y + 1, fadedOutlineColor);
 
-                            drawingSession.DrawTextLayout(subText, (float)this.subTextRect.X, (float)this.subTextRect.Y, c);
+                            drawingSession.DrawTextLayout(subTextLayout, (float)this.subTextRect.X, (float)this.subTextRect.Y, fadedTextColor);
                         }
 
                     }
