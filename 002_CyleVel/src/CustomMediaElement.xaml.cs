@@ -129,8 +129,7 @@ namespace CyleVel
 
         private void OnMediaOpened(object sender, RoutedEventArgs e)
         {
-            TimeSpan tempSavedPosition = savedPosition;
-            Position = tempSavedPosition;
+            Position = savedPosition;
             if (AutoPlay)
             {
                 customME.Play();
@@ -162,7 +161,7 @@ namespace CyleVel
             VideoHasSphericalMetadata = true;
 
             initialCameraX = metadata.HeadingDegrees ?? DEFAULT_CAMERA_X;
-            initialCameraY = metadata.PitchDegrees ?? 0;
+            initialCameraY = metadata.PitchDegrees ?? DEFAULT_CAMERA_Y;
 
             if (!hasSetupSpherical)
             {
@@ -426,10 +425,10 @@ namespace CyleVel
 
         private void SetupComplexProperties()
         {
-            customME.RegisterPropertyChangedCallback(MediaElement.PositionProperty, OnPostionPropertyChanged);
+            customME.RegisterPropertyChangedCallback(MediaElement.PositionProperty, OnPositionPropertyChanged);
         }
 
-        private void OnPostionPropertyChanged(DependencyObject sender, DependencyProperty dp)
+        private void OnPositionPropertyChanged(DependencyObject sender, DependencyProperty dp)
         {
             OnPropertyChanged("Position");
         }
@@ -578,7 +577,7 @@ namespace CyleVel
                         else if (IsSphericalViewEnabled)
                         {
                             initialCameraX = DEFAULT_CAMERA_X;
-                            initialCameraY = 0;
+                            initialCameraY = DEFAULT_CAMERA_Y;
 
                             metadata = await SphericalMetadataUtil.GetSphericalMetadataAsync(currentStorageFile);
                             if (metadata != null && metadata.IsSpherical)
@@ -855,7 +854,7 @@ namespace CyleVel
                     customTC.Camera360Tracking.HideFourDirectionsButton();
                 }
                 CameraAngleX = DEFAULT_CAMERA_X;
-                CameraAngleY = 0;
+                CameraAngleY = DEFAULT_CAMERA_Y;
                 if (!IsInMultiSphericalViewMode)
                 {
                     clip.VideoEffectDefinitions.Add(new VideoEffectDefinition(typeof(SingleView360Effect).FullName, _effectConfiguration));
@@ -988,9 +987,8 @@ namespace CyleVel
                     }
                     var height = (int)currentMediaComposition.CreateDefaultEncodingProfile().Video.Height;
                     var width = (int)currentMediaComposition.CreateDefaultEncodingProfile().Video.Width;
-                    var imageStream = await currentMediaComposition.GetThumbnailAsync(position, width, height,
+                    return await currentMediaComposition.GetThumbnailAsync(position, width, height,
                     VideoFramePrecision.NearestFrame);
-                    return imageStream;
                 }
             }
             catch (Exception)

@@ -2,7 +2,6 @@ using System;
 using Windows.Foundation;
 using Windows.Storage;
 using Windows.Storage.Streams;
-using Windows.UI.Input;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Input;
@@ -65,13 +64,13 @@ namespace CyleVel
         /// Stores the flag before the slider check, so the getter reflects the value even when no
         /// slider is set yet.
         /// </summary>
-        private void BindThumbnailPreview(bool IsThumbnailPreviewEnabled)
+        private void BindThumbnailPreview(bool isThumbnailPreviewEnabled)
         {
-            _isThumbnailPreviewEnabled = IsThumbnailPreviewEnabled;
+            _isThumbnailPreviewEnabled = isThumbnailPreviewEnabled;
 
             if (_sliderControl != null)
             {
-                if (IsThumbnailPreviewEnabled)
+                if (isThumbnailPreviewEnabled)
                 {
                     // Guards against subscribing enter, move and exit twice when the setter is called
                     // repeatedly with true.
@@ -137,18 +136,17 @@ namespace CyleVel
         private void UpdatePreviewControl(bool isEnteredEvent, PointerRoutedEventArgs e)
         {
             // Screen coordinates relative to the window root, matching the slider transform below.
-            PointerPoint pp = e.GetCurrentPoint(null);
-            Point p = pp.Position;
+            Point p = e.GetCurrentPoint(null).Position;
             GeneralTransform buttonTransform = _sliderControl.TransformToVisual(Window.Current.Content);
             Point pt = buttonTransform.TransformPoint(new Point(0, 0));
             double delta = p.X - pt.X;
             // Pointer offset as a whole percent of slider width, clamped to 0..99 so the preview
             // never seeks to the very end. Example: delta 150 on a 300-wide slider gives 50.
-            double value = Clamp(Math.Floor(((delta)) * 100 / _sliderControl.ActualWidth), 0, 99);
+            double value = Clamp(Math.Floor(delta * 100 / _sliderControl.ActualWidth), 0, 99);
             TimeSpan timeSpan = _customME.MediaElement.NaturalDuration.TimeSpan;
             // Percent of the total ticks; clamped again so the seek position stays within the
             // duration.
-            timeSpan = Clamp(TimeSpan.FromTicks((long)((value * timeSpan.Ticks) / 100)), TimeSpan.FromSeconds(0), _customME.MediaElement.NaturalDuration.TimeSpan);
+            timeSpan = Clamp(TimeSpan.FromTicks((long)((value * timeSpan.Ticks) / 100)), TimeSpan.Zero, _customME.MediaElement.NaturalDuration.TimeSpan);
 
             // Centres the preview on the pointer, then shifts it to stay inside the window.
             // Example: pointer at X 50 with width 200 gives -50, clamped to 0.

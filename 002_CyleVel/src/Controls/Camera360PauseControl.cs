@@ -184,7 +184,7 @@ namespace CyleVel.Controls
 
                 pausedSphere.SetView(Matrix4x4.CreateLookAt(cameraPosition, cameraTarget, cameraUpVectorPosition));
                 // The aspect ratio comes from SizeChanged; before that event both sizes are zero.
-                pausedSphere.SetProjection(Matrix4x4.CreatePerspectiveFieldOfView(1, pausedWidth / (float)pausedHeight, 0.1f, 10));
+                pausedSphere.SetProjection(Matrix4x4.CreatePerspectiveFieldOfView(1, pausedWidth / pausedHeight, 0.1f, 10));
 
                 pausedSphere.Draw(args.DrawingSession);
             }

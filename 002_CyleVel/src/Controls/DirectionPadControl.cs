@@ -44,7 +44,7 @@ namespace CyleVel.Controls
 
         public event Windows.UI.Xaml.RoutedEventHandler Down;
 
-        private void OnDownt() {
+        private void OnDown() {
             if (Down != null)
             {
                 Down(this, new Windows.UI.Xaml.RoutedEventArgs());
@@ -57,7 +57,7 @@ namespace CyleVel.Controls
         /// </summary>
         protected override void OnApplyTemplate()
         {
-            var up = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("UpBtn") as Windows.UI.Xaml.Controls.Primitives.RepeatButton;
+            var up = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("UpBtn");
             if (up != null)
             {
                 // A RepeatButton keeps raising Click while held, so each direction event fires
@@ -65,19 +65,19 @@ namespace CyleVel.Controls
                 up.Click += OnUpBtnClick;
             }
 
-            var down = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("DownBtn") as Windows.UI.Xaml.Controls.Primitives.RepeatButton;
+            var down = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("DownBtn");
             if ( down != null)
             {
                 down.Click += OnDownBtnClick;
             }
 
-            var left = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("LeftBtn") as Windows.UI.Xaml.Controls.Primitives.RepeatButton;
+            var left = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("LeftBtn");
             if ( left != null)
             {
                 left.Click += OnLeftBtnClick;
             }
 
-            var right = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("RightBtn") as Windows.UI.Xaml.Controls.Primitives.RepeatButton;
+            var right = GetTemplateChild<Windows.UI.Xaml.Controls.Primitives.RepeatButton>("RightBtn");
             if ( right != null)
             {
                 right.Click += OnRightBtnClick;
@@ -91,7 +91,7 @@ namespace CyleVel.Controls
 
         private void OnDownBtnClick(object sender, Windows.UI.Xaml.RoutedEventArgs e)
         {
-            OnDownt();
+            OnDown();
         }
 
         private void OnLeftBtnClick(object sender, Windows.UI.Xaml.RoutedEventArgs e)
