@@ -89,7 +89,6 @@ namespace Tests
             }
         }
 
-        // Job 29
         [Fact]
         public async Task LoadingAFilePlaysItAndAReloadKeepsThePosition()
         {
@@ -136,7 +135,6 @@ namespace Tests
             Assert.Equal(TimeSpan.Zero, player.Position);
         }
 
-        // Job 30
         [Fact]
         public async Task ASphericalFilePlaysThroughSingleView360EffectAndMultiViewSwapsIt()
         {
@@ -249,7 +247,6 @@ namespace Tests
             Assert.Equal("SphericalPlaying", TransportControls(player).VisualStates.Last());
         }
 
-        // Job 31
         [Fact]
         public void PlayPauseAndStopDriveTheMediaElementAndTheSystemStatus()
         {
@@ -288,7 +285,6 @@ namespace Tests
             Assert.False(player.SystemControls.IsPlayEnabled);
         }
 
-        // Job 32
         [Fact]
         public async Task TheScreenshotButtonHandsAScreenshotAtThePositionAndTheFilesSizeToTheVideoSnapshotCommand()
         {
@@ -345,7 +341,6 @@ namespace Tests
             Assert.Null(await player.CapturePausedFrameWithoutEffectAsync());
         }
 
-        // Job 33
         [Fact]
         public void AFileDroppedOnThePlayerPlays()
         {
@@ -393,7 +388,6 @@ namespace Tests
             Assert.Same(failure, received);
         }
 
-        // Job 34
         [Fact]
         public void ThePlaybackRateButtonCyclesFromOneToOneAndAHalfToTwoAndBack()
         {
@@ -469,7 +463,6 @@ namespace Tests
             Assert.False(timer.IsEnabled);
         }
 
-        // Job 35
         [Fact]
         public void DraggingTurnsTheCameraAndStopsAtNinetyDegreesUpOrDown()
         {
@@ -546,7 +539,6 @@ namespace Tests
             Assert.True(update.IsEnabled);
         }
 
-        // Job 36
         private static VideoFrame Draw(Camera360PauseControl pause, CanvasAnimatedControl canvas)
         {
             VideoFrame frame = Host.Frame(0);
@@ -616,7 +608,6 @@ namespace Tests
             Assert.Equal(0, pause.PausedAngleY);
         }
 
-        // Job 37
         private static ThumbnailPreviewControl Preview(CustomMediaElement2 player, Slider slider)
         {
             ThumbnailPreviewControl preview = new ThumbnailPreviewControl();
@@ -661,7 +652,6 @@ namespace Tests
             Assert.Equal(Visibility.Collapsed, preview.Visibility);
         }
 
-        // Job 38
         [Fact]
         public void TheDirectionPadsButtonsRaiseUpDownLeftAndRight()
         {
